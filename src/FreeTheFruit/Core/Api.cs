@@ -29,19 +29,19 @@ namespace FreeTheFruit.Core
             return string.Format("{0}api/{1}", BaseUri.AbsoluteUri, segment);
         }
 
-        public static FlurlClient UrlWithToken(string segment)
+        public static IFlurlRequest UrlWithToken(string segment)
         {
             return UrlWithToken(Url(segment));
         }
 
-        public static FlurlClient UrlWithToken(string segmentFormat, params object[] args)
+        public static IFlurlRequest UrlWithToken(string segmentFormat, params object[] args)
         {
             // The formatted text goes through the string overload, so it also receives the api
             // prefix.
             return UrlWithToken(string.Format(segmentFormat, args));
         }
 
-        public static FlurlClient UrlWithToken(this Url url)
+        public static IFlurlRequest UrlWithToken(this Url url)
         {
             return url.WithHeader("Authorization", AppSettings.UserToken);
         }

@@ -112,7 +112,7 @@ namespace FreeTheFruit.Core
             // The radius is 40% of the art's bounds height, so the circle's diameter is 80% of the
             // drawn height.
             this.physicsObject = this.simulation.CreateCircle(b2BodyType.b2_dynamicBody, this.View.Position, this.displayObject.GetBounds(this.View).Height * 0.4f, this.View.Rotation, settings, groupIndex, this);
-            this.physicsObject.SetActor(this.View, sync: true, autoWake: true);
+            this.physicsObject.SetActor(this.View, true, true);
             this.fixture = this.physicsObject.Body.FixtureList;
             // Live fruit uses filter data (4, 7, 0), and Slice switches it to (8, 15, 0). This
             // changes which fixtures the fruit collides with.

@@ -811,7 +811,7 @@ namespace FreeTheFruit.Core
 				if(pulse && fruit.View.Y > juiceLayer.Y)
 					fruit.BlenderBounce();
 			}
-			IoC.Resolve<IVibrate>().Vibrate((long)(Millipede.Core.TimeManager.DELTA_TIME * 30 *1000));
+			IoC.Resolve<IVibrate>().Vibrate((int)(Millipede.Core.TimeManager.DELTA_TIME * 30 *1000));
 			if(killOne && allFruit.Count > 0)
 			{
 				BlenderFruit fruit = allFruit[MilliMath.RandomInt(allFruit.Count)];

@@ -52,7 +52,7 @@ namespace FreeTheFruit.Core {
 
 		public async Task<bool> Logout() {
 			try {
-				var response = await Api.UrlWithToken("players/logout").PostAsync();
+				var response = await Api.UrlWithToken("players/logout").PostAsync(null);
 				// A non-success status makes Flurl throw by default, so false normally comes from
 				// the catch below.
 				return response.IsSuccessStatusCode;
@@ -127,7 +127,7 @@ namespace FreeTheFruit.Core {
 
 		public async Task<Prize> Blend(int score) {
 			try {
-				var response = await Api.UrlWithToken("players/blend?score={0}", score).PostAsync();
+				var response = await Api.UrlWithToken("players/blend?score={0}", score).PostAsync(null);
 				var prize = await Api.DeserializeJson<Prize>(response);
 				// A reply with id 0, or a missing name or barcode, is treated as no prize and
 				// yields null.
@@ -143,7 +143,7 @@ namespace FreeTheFruit.Core {
 		public async Task<Prize> Redeem(int id) {
 			try {
 				// The prize id travels in the query string and the POST has no body, as in Blend.
-				var response = await Api.UrlWithToken("players/redeem?prize={0}", id).PostAsync();
+				var response = await Api.UrlWithToken("players/redeem?prize={0}", id).PostAsync(null);
 				return await Api.DeserializeJson<Prize>(response);
 			} catch (FlurlHttpException fe) {
 				Analytics.Instance.TrackError(fe);

@@ -320,7 +320,7 @@ namespace FreeTheFruit.Droid
 
 				// Asks only for id, first_name, last_name and email on the current token. The
 				// reply reaches OnCompleted because this fragment is the callback.
-				var request = GraphRequest.NewMeRequest(AccessToken.CurrentAccessToken, this);
+				var request = GraphRequest.NewMeRequest(Xamarin.Facebook.AccessToken.CurrentAccessToken, this);
 				var parameters = new Bundle();
 				parameters.PutString("fields", "id,first_name,last_name,email");
 				request.Parameters = parameters;

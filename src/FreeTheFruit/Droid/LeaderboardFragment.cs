@@ -30,6 +30,7 @@ using Xamarin.Facebook.Login;
 using Xamarin.Facebook.Login.Widget;
 
 using JSONObject = Org.Json.JSONObject;
+using Button = Android.Widget.Button;
 
 using FreeTheFruit.Core;
 
@@ -359,7 +360,7 @@ namespace FreeTheFruit.Droid
             dividerImage.Visibility = ViewStates.Gone;
 
             // graph request for the email address
-            var request = GraphRequest.NewMeRequest(AccessToken.CurrentAccessToken, this);
+            var request = GraphRequest.NewMeRequest(Xamarin.Facebook.AccessToken.CurrentAccessToken, this);
             var bundle = new Bundle();
             // The email comes only from the Graph request, since the profile object exposes just
             // the id and name parts. ExecuteAsync returns immediately, and the reply arrives in

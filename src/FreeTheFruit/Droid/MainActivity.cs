@@ -169,7 +169,17 @@ namespace FreeTheFruit.Droid
 
 
             // Configure FreeTheFruit.Core.Api
-            Api.Configure("https", "api.fruitgame.example", 443);
+            // FREETHEFRUIT_API (e.g. http://127.0.0.1:5080), when set, replaces scheme, host and port.
+            var apiSetting = System.Environment.GetEnvironmentVariable("FREETHEFRUIT_API");
+            if (apiSetting == null)
+            {
+                Api.Configure("https", "api.fruitgame.example", 443);
+            }
+            else
+            {
+                var apiUri = new System.Uri(apiSetting);
+                Api.Configure(apiUri.Scheme, apiUri.Host, apiUri.Port);
+            }
 
             // Setup GLSurfaceView and Commander
             tk421GLSurfaceView = new TK421GLSurfaceView(Android.App.Application.Context);

@@ -16,6 +16,7 @@ using Android.Text.Method;
 using Android.Views;
 using Android.Widget;
 using Millipede.Core;
+using Button = Android.Widget.Button;
 
 using FreeTheFruit.Core;
 
