@@ -84,10 +84,7 @@ namespace TK421
         /// <summary>Advances every animation on stage by one animation frame.</summary>
         public void UpdateAnimation()
         {
-            foreach (var o in Root.DrawOrder())
-            {
-                if (o.Parent != null || o == Root) (o as AnimatedDisplayObject)?.Advance();
-            }
+            foreach (var o in Root.DrawOrder()) (o as AnimatedDisplayObject)?.Advance();
         }
 
         /// <summary>The node tree, one node a line, indented by depth.</summary>

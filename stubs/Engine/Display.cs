@@ -440,17 +440,12 @@ namespace TK421
         internal override string Details { get { return string.Format(" color=#{0:X8}", color.ToArgb()); } }
     }
 
+    /// <summary>A texture of the given size in pixels (nothing is drawn into it).</summary>
     public class Texture
     {
         internal Texture(int width, int height)
         {
-            Width = width;
-            Height = height;
         }
-
-        internal int Width { get; }
-
-        internal int Height { get; }
     }
 
     /// <summary>An off-screen texture of a display object (nothing is rendered here).</summary>

@@ -20,6 +20,7 @@ public static class Program
 
     public static int Main(string[] args)
     {
+        Console.SetOut(new RepeatFolding(Console.Out));
         ActivityThread.Install();
         Application.Context.Resources.DisplayMetrics.WidthPixels = ViewWidth;
         Application.Context.Resources.DisplayMetrics.HeightPixels = ViewHeight;
@@ -103,5 +104,31 @@ public static class Program
                 view.RenderFrame();
             }
         }
+    }
+}
+
+/// <summary>Prints a line that repeats the one before it (per-frame logs) once, then a count.</summary>
+class RepeatFolding : System.IO.TextWriter
+{
+    readonly System.IO.TextWriter output;
+    readonly System.Text.StringBuilder line = new System.Text.StringBuilder();
+    string last;
+    int repeats;
+
+    public RepeatFolding(System.IO.TextWriter output) { this.output = output; }
+
+    public override System.Text.Encoding Encoding => output.Encoding;
+
+    public override void Write(char value)
+    {
+        if (value != '\n') { line.Append(value); return; }
+        var text = line.ToString();
+        line.Clear();
+        if (text == last && text.Length > 0) { repeats++; return; }
+        if (repeats > 0) output.WriteLine("  (repeated " + repeats + " more times)");
+        repeats = 0;
+        last = text;
+        output.WriteLine(text);
+        output.Flush();
     }
 }

@@ -1,8 +1,10 @@
-// Stand-in for the game server: in-memory minimal API on 127.0.0.1 serving the /api/... routes src/Core's Api builds.
+// Stand-in for the game server: minimal API (state in memory, saved to a file) on 127.0.0.1 serving the /api/... routes src/Core's Api builds.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.Json;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,18 +18,31 @@ builder.Logging.ClearProviders();
 builder.Services.ConfigureHttpJsonOptions(o => o.SerializerOptions.PropertyNamingPolicy = null);
 var app = builder.Build();
 app.Urls.Add("http://127.0.0.1:" + port);
+var gate = new object();
+// Kept in server.json in the data folder (FREETHEFRUIT_DATA), so players outlive a restart.
+var store = Path.Combine(Environment.GetEnvironmentVariable("FREETHEFRUIT_DATA") ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FreeTheFruit"), "server.json");
+var storeOptions = new JsonSerializerOptions { IncludeFields = true };
+var state = File.Exists(store) ? JsonSerializer.Deserialize<State>(File.ReadAllText(store), storeOptions) : new State();
+var players = state.players;
+var passwords = state.passwords;
+var tokens = state.tokens;
+var entries = state.entries;
+var coupons = state.coupons;
+
 app.Use(async (ctx, next) =>
 {
     await next();
+    if (ctx.Request.Method != "GET")
+    {
+        lock (gate)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(store));
+            File.WriteAllText(store, JsonSerializer.Serialize(state, storeOptions));
+        }
+    }
     Console.WriteLine($"[Server] {ctx.Request.Method} {ctx.Request.Path}{ctx.Request.QueryString} -> {ctx.Response.StatusCode}");
 });
 
-var gate = new object();
-var players = new List<Player>();
-var passwords = new Dictionary<int, string>();
-var tokens = new Dictionary<string, Token>();
-var entries = new List<(int playerId, int score, DateTime at)>();
-var coupons = new List<(int playerId, Prize prize)>();
 var ttl = (int)TimeSpan.FromDays(14).TotalSeconds;
 var iso = (DateTime d) => d.ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
 
@@ -264,6 +279,15 @@ api.MapGet("/leaderboard/campaign", () =>
 await app.StartAsync();
 Console.WriteLine("[Server] listening on http://127.0.0.1:" + port);
 await app.WaitForShutdownAsync();
+
+class State
+{
+    public List<Player> players = new List<Player>();
+    public Dictionary<int, string> passwords = new Dictionary<int, string>();
+    public Dictionary<string, Token> tokens = new Dictionary<string, Token>();
+    public List<(int playerId, int score, DateTime at)> entries = new List<(int, int, DateTime)>();
+    public List<(int playerId, Prize prize)> coupons = new List<(int, Prize)>();
+}
 
 class Player
 {
