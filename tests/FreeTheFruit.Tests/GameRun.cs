@@ -1,0 +1,79 @@
+// Runs the game as the README's start command does: the server stand-in on a free port and the
+// launcher pointed at it, each with its own data folder, with typed commands piped in.
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace FreeTheFruit.Tests
+{
+    public sealed class GameRun : IDisposable
+    {
+        public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "ftf-test-" + Guid.NewGuid().ToString("N"));
+        readonly int port;
+        Process server;
+        readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();
+
+        public GameRun(bool withServer = true, string minVersion = null)
+        {
+            Directory.CreateDirectory(DataFolder);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            if (!withServer) return;
+            var info = Start("FreeTheFruit.Server.dll");
+            info.Environment["FREETHEFRUIT_SERVER_PORT"] = port.ToString();
+            if (minVersion != null) info.Environment["FREETHEFRUIT_MIN_VERSION"] = minVersion;
+            server = Process.Start(info);
+            server.OutputDataReceived += (s, e) => { lock (serverLog) serverLog.AppendLine(e.Data); };
+            server.BeginOutputReadLine();
+            for (int i = 0; i < 100; i++)
+            {
+                try { using (new TcpClient("127.0.0.1", port)) return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+        }
+
+        ProcessStartInfo Start(string dll)
+        {
+            var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, dll))
+            {
+                RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
+                WorkingDirectory = AppContext.BaseDirectory,
+            };
+            info.Environment["FREETHEFRUIT_DATA"] = DataFolder;
+            return info;
+        }
+
+        /// <summary>Starts the game, types the commands (one a line) and returns all it printed, then what the server logged.</summary>
+        public string Play(params string[] commands)
+        {
+            var info = Start("FreeTheFruit.Launcher.dll");
+            info.Environment["FREETHEFRUIT_API"] = "http://127.0.0.1:" + port;
+            using (var game = Process.Start(info))
+            {
+                var error = game.StandardError.ReadToEndAsync();
+                var output = game.StandardOutput.ReadToEndAsync();
+                game.StandardInput.Write(string.Join("\n", commands) + "\nquit\n");
+                game.StandardInput.Close();
+                if (!game.WaitForExit(120000)) game.Kill(true);
+                Thread.Sleep(200);
+                lock (serverLog)
+                {
+                    var log = output.Result + error.Result + serverLog;
+                    serverLog.Clear();
+                    return log;
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (server != null && !server.HasExited) server.Kill(true);
+            try { Directory.Delete(DataFolder, true); } catch (IOException) { }
+        }
+    }
+}

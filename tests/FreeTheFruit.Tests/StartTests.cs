@@ -1,0 +1,23 @@
+using Xunit;
+
+namespace FreeTheFruit.Tests
+{
+    public class StartTests
+    {
+        [Fact]
+        public void FirstStartRegistersAndShowsTitleThenSecondStartLogsIn()
+        {
+            using (var run = new GameRun())
+            {
+                var first = run.Play("wait 4", "scene");
+                Assert.Contains("MainActivity", first);
+                Assert.Contains("TitleScene", first);
+                Assert.Contains("btn_play", first);
+                Assert.Contains("POST /api/players -> 200", first);
+                var second = run.Play("wait 4");
+                Assert.Contains("/api/players/status -> 200", second);
+                Assert.DoesNotContain("POST /api/players -> 200", second);
+            }
+        }
+    }
+}
