@@ -13,6 +13,7 @@ namespace FreeTheFruit.Tests
     {
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "ftf-test-" + Guid.NewGuid().ToString("N"));
         readonly int port;
+        readonly string minVersion;
         Process server;
         readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();
 
@@ -23,7 +24,14 @@ namespace FreeTheFruit.Tests
             listener.Start();
             port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            if (!withServer) return;
+            this.minVersion = minVersion;
+            if (withServer) StartServer();
+        }
+
+        /// <summary>Stops the server stand-in, if running, and starts it again on its saved state.</summary>
+        public void StartServer()
+        {
+            if (server != null && !server.HasExited) { server.Kill(true); server.WaitForExit(); }
             var info = Start("FreeTheFruit.Server.dll");
             info.Environment["FREETHEFRUIT_SERVER_PORT"] = port.ToString();
             if (minVersion != null) info.Environment["FREETHEFRUIT_MIN_VERSION"] = minVersion;

@@ -1,0 +1,55 @@
+using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using FreeTheFruit.Core;
+using Xunit;
+
+namespace FreeTheFruit.Tests
+{
+    public class PlayerTests
+    {
+        [Fact]
+        public void RejectedTokenLogsInAgainAndOldVersionShowsTheUpdateAlert()
+        {
+            using (var run = new GameRun(minVersion: "99.0"))
+            {
+                var first = run.Play("wait 5", "click button1");
+                Assert.Contains("[Android] Alert: Fresh is best!", first);
+                Assert.Contains("StartActivity: android.intent.action.VIEW market://", first);
+                var state = Path.Combine(run.DataFolder, "server.json");
+                var saved = JsonNode.Parse(File.ReadAllText(state));
+                saved["tokens"] = new JsonObject();
+                File.WriteAllText(state, saved.ToJsonString());
+                run.StartServer();
+                var second = run.Play("wait 5");
+                Assert.Contains("/api/players/status -> 401", second);
+                Assert.Contains("POST /api/players/login -> 200", second);
+                Assert.DoesNotContain("POST /api/players -> 200", second);
+            }
+        }
+
+        [Fact]
+        public void WithoutTheServerTheFailedCallsAreTrackedAndTheTitleStillShows()
+        {
+            using (var run = new GameRun(withServer: false))
+            {
+                var log = run.Play("wait 5", "scene");
+                Assert.Contains("Call failed", log);
+                Assert.Contains("btn_play", log);
+                Assert.DoesNotContain("Unhandled exception", log);
+            }
+        }
+
+        [Fact]
+        public async Task ApiBuildsUrlsUnderTheBaseAndReadsOnlyJsonBodies()
+        {
+            Api.Configure("http", "127.0.0.1", 5080);
+            Assert.Equal("http://127.0.0.1:5080/api/players/ranking", Api.Url("players/ranking").ToString());
+            foreach (var empty in new[] { "", "[]", "<html><body>502</body></html>" })
+                Assert.Null(await new HttpResponseMessage { Content = new StringContent(empty) }.DeserializeJson<Player>());
+            var player = await new HttpResponseMessage { Content = new StringContent("{\"id\":7,\"username\":\"ann\"}") }.DeserializeJson<Player>();
+            Assert.Equal(7, player.id);
+        }
+    }
+}
