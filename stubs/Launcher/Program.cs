@@ -21,6 +21,11 @@ public static class Program
     public static int Main(string[] args)
     {
         Console.SetOut(new RepeatFolding(Console.Out));
+        // Android's Personal folder (the app's files) lies in the app data folder, so the cache the
+        // game keeps beside it (Personal/../Library/Caches) does too: Personal is $HOME/Documents.
+        var data = Environment.GetEnvironmentVariable("FREETHEFRUIT_DATA") ?? System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FreeTheFruit");
+        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(data, "Documents"));
+        Environment.SetEnvironmentVariable("HOME", data);
         ActivityThread.Install();
         Application.Context.Resources.DisplayMetrics.WidthPixels = ViewWidth;
         Application.Context.Resources.DisplayMetrics.HeightPixels = ViewHeight;

@@ -1,0 +1,122 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using FreeTheFruit.Core;
+using FreeTheFruit.Droid;
+using Xunit;
+
+namespace FreeTheFruit.Tests
+{
+    public class BlenderTests
+    {
+        static BlenderTests()
+        {
+            // AppSettings in this process keeps its file in a folder of its own, not the user's.
+            Environment.SetEnvironmentVariable("FREETHEFRUIT_DATA", Path.Combine(Path.GetTempPath(), "ftf-blender-" + Guid.NewGuid().ToString("N")));
+            Api.Configure("http", "127.0.0.1", 5080);
+            Millipede.Core.IoC.RegisterSingleton<IDeviceIdService>(new Device());
+        }
+
+        [Fact]
+        public void FiveHundredFruitBlendWinsACouponThatTheWalletShowsAndRedeems()
+        {
+            using (var run = new GameRun())
+            {
+                run.Play("wait 5");
+                // 500 rescued fruit, with the hash AppSettings keeps under "tmp": SHA-1 of "id-token-fruit".
+                var file = Path.Combine(run.DataFolder, "settings.json");
+                var settings = JsonNode.Parse(File.ReadAllText(file));
+                settings["user.fruitblended"] = "500";
+                var hash = SHA1.HashData(Encoding.UTF8.GetBytes($"{settings["user.id"]}-{settings["user.token"]}-500"));
+                settings["tmp"] = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
+                File.WriteAllText(file, settings.ToJsonString());
+                var log = run.Play("wait 5", "tap 374 620", "wait 3", "frames 100",
+                    "click blender_next_button", "wait 1", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
+                    "hold 275 5 200", "wait 5", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
+                    "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views");
+                Assert.Contains("BlenderTutorial: DismissBlend", log);
+                Assert.Contains("POST /api/players/blend?score=500 -> 200", log);
+                Assert.Contains("JumpToScreen: CouponWinner", log);
+                Assert.Contains("BlenderTutorial: Complete", log);
+                Assert.Contains("GET /api/players/1/coupons -> 200", log);
+                Assert.Contains("LinearLayout #barcodeLayout visible", log);
+                Assert.Contains("POST /api/players/redeem?prize=1 -> 200", log);
+                Assert.Contains("TextView #expiryLabel visible \"Redeemed on", log);
+                Assert.DoesNotContain("Unhandled exception", log);
+            }
+        }
+
+        [Fact]
+        public async Task RedeemAnswersNullForAPrizeTheWalletDoesNotHold()
+        {
+            var wallet = new CouponWalletViewModel(new MemoryCache());
+            wallet.Prizes.Add(new Prize { id = 7, name = "Free Zesty", status = "claimed" });
+            Assert.Null(await wallet.Redeem(8));
+            Assert.Equal("claimed", wallet.Prizes[0].status);
+            Assert.Null(wallet.Prizes[0].redeemed);
+        }
+
+        [Fact]
+        public void StatusRefinesOnlyClaimedCouponsByTheirDates()
+        {
+            var past = DateTime.Now.AddDays(-1).ToString("o");
+            var future = DateTime.Now.AddDays(3).ToString("o");
+            Assert.Equal(CouponStatus.Claimed, new Prize { status = "claimed", expires = future }.Status());
+            Assert.Equal(CouponStatus.Expired, new Prize { status = "claimed", expires = past, redeemed = past }.Status());
+            Assert.Equal(CouponStatus.Redeemed, new Prize { status = "claimed", expires = future, redeemed = past }.Status());
+            Assert.Equal(CouponStatus.Redeemed, new Prize { status = "redeemed", expires = past }.Status());
+            Assert.Equal(CouponStatus.None, new Prize { status = "Claimed", expires = future }.Status());
+        }
+
+        [Fact]
+        public void FriendlyExpiryCountsDaysWithinAWeekAndShowsTheDateBeyond()
+        {
+            Assert.Equal("Expired", DateTime.Now.AddMinutes(-1).FriendlyExpiry());
+            Assert.Equal("Expires in 3 days", DateTime.Now.AddDays(3).AddHours(2).FriendlyExpiry());
+            Assert.Equal("Expires in 7 days", DateTime.Now.AddDays(8).AddHours(2).FriendlyExpiry());
+            Assert.Equal("Expires in 5 hours", DateTime.Now.AddHours(5).AddMinutes(10).FriendlyExpiry());
+            var later = DateTime.Now.AddDays(20);
+            Assert.Equal("Expires " + later.ToString("dd/MM/yy"), later.FriendlyExpiry());
+        }
+
+        [Fact]
+        public void IconFollowsTypeAndProgramAndBarcodeIsCode128OfTheCode()
+        {
+            Assert.Equal(Resource.Drawable.coupon_5dollar, new Prize { type = "discount", programid = "990076" }.IconImageResourceId());
+            Assert.Equal(Resource.Drawable.coupon_coins, new Prize { type = "discount", programid = "1" }.IconImageResourceId());
+            Assert.Equal(Resource.Drawable.coupon_boostcup, new Prize { type = "free-original" }.IconImageResourceId());
+            Assert.Equal(0, new Prize { type = "mystery" }.IconImageResourceId());
+
+            Assert.Null(new Prize().GenerateBarcode());
+            var bitmap = new Prize { barcode = "FTF990051000001" }.GenerateBarcode();
+            Assert.Equal(300, bitmap.Width);
+            Assert.Equal(100, bitmap.Height);
+            var row = Enumerable.Range(0, bitmap.Width).Select(x => bitmap.GetPixel(x, 50)).ToList();
+            Assert.Equal(-1, row[0]);
+            Assert.Contains(unchecked((int)0xFF000000), row);
+        }
+
+        sealed class Device : IDeviceIdService
+        {
+            public string DeviceId => "test";
+            public string Name => "test";
+            public string ModelName => "test";
+            public string AppVersion => "1.0";
+        }
+
+        /// <summary>The wallet's cache, kept in memory.</summary>
+        sealed class MemoryCache : ICacheDataProvider
+        {
+            readonly Dictionary<string, object> values = new Dictionary<string, object>();
+            public bool HasKey(string key) => values.ContainsKey(key);
+            public T Get<T>(string key) => values.TryGetValue(key, out var v) ? (T)v : default(T);
+            public void Set<T>(string key, T value, DateTime expiresAt) => values[key] = value;
+            public void Clear(string key) => values.Remove(key);
+        }
+    }
+}
