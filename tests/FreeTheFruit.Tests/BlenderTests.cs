@@ -35,7 +35,7 @@ namespace FreeTheFruit.Tests
                 var hash = SHA1.HashData(Encoding.UTF8.GetBytes($"{settings["user.id"]}-{settings["user.token"]}-500"));
                 settings["tmp"] = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
                 File.WriteAllText(file, settings.ToJsonString());
-                var log = run.Play("wait 5", "tap 374 620", "wait 3", "frames 100",
+                var log = run.Play("wait 5", "frames 100", "tap 374 620", "wait 3", "frames 100",
                     "click blender_next_button", "wait 1", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
                     "hold 275 5 200", "wait 5", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
                     "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views");

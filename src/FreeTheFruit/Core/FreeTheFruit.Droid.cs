@@ -47,7 +47,7 @@ namespace FreeTheFruit.Core {
 		/// <summary>
 		/// Chooses a reward from the existing history. The first two redemptions pick Supernovas or
 		/// DoubleFruit at random, and the next one with no gold entry picks FruitShower or
-		/// SugarRush. After that, the reward is chosen so each kind keeps its share.
+		/// ExtraLife. After that, the reward is chosen so each kind keeps its share.
 		/// </summary>
 		UnlockCode UnlockAnotherCode (string code)
 		{
@@ -55,7 +55,7 @@ namespace FreeTheFruit.Core {
 				return Create (MilliMath.RandomInt (0, 100) > 50 ? UnlockCodes.Supernovas : UnlockCodes.DoubleFruit, code);
 
 			if (UnlockedCodes.None (x => x.CodeType == UnlockCodeTypes.Gold))
-				return Create (MilliMath.RandomInt (0, 100) > 50 ? UnlockCodes.FruitShower : UnlockCodes.SugarRush, code);
+				return Create (MilliMath.RandomInt (0, 100) > 50 ? UnlockCodes.FruitShower : UnlockCodes.ExtraLife, code);
 
 			float codes = UnlockedCodes.Count (x => x.CodeType == UnlockCodeTypes.Gold);
 			var ratio = codes / UnlockedCodes.Count;
@@ -65,7 +65,7 @@ namespace FreeTheFruit.Core {
 			// half of the golds are FruitShower.
 			if (ratio <= 0.33333334f) {
 				var fruitShowerRatio = UnlockedCodes.Count (x => x.Code == UnlockCodes.FruitShower) / codes;
-				return Create (fruitShowerRatio <= 0.5f ? UnlockCodes.FruitShower : UnlockCodes.SugarRush, code);
+				return Create (fruitShowerRatio <= 0.5f ? UnlockCodes.FruitShower : UnlockCodes.ExtraLife, code);
 			}
 
 			float normalCodes = UnlockedCodes.Count (x => x.CodeType == UnlockCodeTypes.Normal);

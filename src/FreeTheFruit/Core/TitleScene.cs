@@ -40,8 +40,7 @@ namespace FreeTheFruit.Core
 		bool shouldShowButtons;
 
 		/// <summary>
-		/// The buttons that ShowButtons and HideButtons animate. The unlock-code button is never
-		/// added, so those methods leave it at its initial scale and enabled state.
+		/// The buttons that ShowButtons and HideButtons animate.
 		/// </summary>
 		List<Button> buttons = new List<Button>();
 
@@ -116,6 +115,7 @@ namespace FreeTheFruit.Core
 			// The code button starts collapsed to scale zero and cannot be pressed.
 			codeButton.DisplayObject.Scale = 0.0f;
 			codeButton.Enabled = false;
+			buttons.Add(codeButton);
 
 			// Show blender button alone until blender tutorial
 			// message is OK'ed.

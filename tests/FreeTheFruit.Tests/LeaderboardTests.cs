@@ -1,0 +1,133 @@
+// Issue 16: the leaderboard with Facebook, the terms and the unlock code, from the title screen,
+// and the rules they rest on.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.Json.Nodes;
+using FreeTheFruit.Core;
+using Xunit;
+
+namespace FreeTheFruit.Tests
+{
+    public class LeaderboardTests
+    {
+        static readonly string Home = Path.Combine(Path.GetTempPath(), "ftf-home-" + Guid.NewGuid().ToString("N"));
+
+        static LeaderboardTests()
+        {
+            // The cache lies beside the Personal folder ($HOME/Documents), here a folder of its own.
+            Directory.CreateDirectory(Path.Combine(Home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", Home);
+        }
+
+        [Fact]
+        public void FacebookLoginOnTheLeaderboardAddsThePlayersOwnRankBelowTheTopTen()
+        {
+            using (var run = new GameRun())
+            {
+                run.Play("wait 4");
+                var file = Path.Combine(run.DataFolder, "server.json");
+                var state = JsonNode.Parse(File.ReadAllText(file));
+                for (int id = 2; id <= 13; id++)
+                {
+                    state["players"].AsArray().Add(new JsonObject { ["id"] = id, ["username"] = "u" + id, ["firstName"] = "Friend" + id });
+                    state["entries"].AsArray().Add(new JsonObject { ["Item1"] = id, ["Item2"] = 1000 - id * 10, ["Item3"] = "2026-01-01T00:00:00Z" });
+                }
+                state["entries"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = 5, ["Item3"] = "2026-01-01T00:00:00Z" });
+                File.WriteAllText(file, state.ToJsonString());
+                run.StartServer();
+
+                var log = run.Play("wait 5", "frames 100", "facebook Ann Smith", "tap 251 620", "wait 3", "click customFacebookButton", "wait 3", "views");
+                Assert.Contains("POST /api/players/facebook -> 200", log);
+                Assert.Contains("GET /api/players/ranking?leaderboard=alltime -> 200", log);
+                Assert.Contains("RelativeLayout #facebookLayout gone", log);
+                Assert.Contains("TextView #rankLabel visible \"10\"", log);
+                Assert.DoesNotContain("TextView #rankLabel visible \"11\"", log);
+                Assert.Contains("TextView #rankLabel visible \"13\"\n          TextView #nameLabel visible \"Ann\"", log.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void TermsOpenFromTheTitleWithTheirLinksAndBackClosesThem()
+        {
+            using (var run = new GameRun())
+            {
+                var log = run.Play("wait 5", "frames 100", "tap 110 46", "frames 5", "click privacyButton", "back", "frames 5", "views");
+                Assert.Contains("JumpToScreen: Terms", log);
+                Assert.Contains("StartActivity: android.intent.action.VIEW http://freethefruit.zestydrinks.example/privacy-policy.html", log);
+                Assert.DoesNotContain("#contentLabel", log.Substring(log.LastIndexOf("> views")));
+            }
+        }
+
+        [Fact]
+        public void TheCodeButtonOpensTheFormWhereAValidCodeUnlocksARewardAndClosesTheGate()
+        {
+            using (var run = new GameRun())
+            {
+                var log = run.Play("wait 5", "frames 100", "tap 174 46", "frames 5", "type codeField nope", "views",
+                    "type codeField " + UnlockCodeViewModel.UnlockCodeValues[3].ToLower(), "views", "click closeButton", "wait 3",
+                    "tap 174 46", "frames 5", "views");
+                Assert.Contains("JumpToScreen: UnlockCode", log);
+                Assert.Contains(AppContent.UnlockCodeInvalid, log);
+                Assert.Contains("SaveCacheData: unlockcodes", log);
+                Assert.Contains("EditText #codeField visible disabled \"" + UnlockCodeViewModel.UnlockCodeValues[3] + "\"", log);
+                Assert.Contains("You can only enter a Zesty", log.Substring(log.LastIndexOf("> views")));
+            }
+        }
+
+        [Theory]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower }, UnlockCodes.ExtraLife)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.Supernovas)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.DoubleFruit)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife, UnlockCodes.FruitShower }, UnlockCodes.ExtraMoves)]
+        public void AfterTheGateARewardKeepsEachKindsShare(UnlockCodes[] history, UnlockCodes expected)
+        {
+            var codes = new UnlockCodeViewModel(new MemoryCache());
+            foreach (var code in history)
+                codes.UnlockedCodes.Add(new UnlockCode { Code = code, CodeType = code.CodeType(), Unlocked = DateTime.UtcNow.AddDays(-2), IsActivated = true });
+            string message;
+            Assert.True(codes.Unlock(UnlockCodeViewModel.UnlockCodeValues[0], out message));
+            Assert.Equal(expected, codes.Current.Code);
+        }
+
+        [Fact]
+        public void TheGateCountsFromTheNewestCode()
+        {
+            var codes = new UnlockCodeViewModel(new MemoryCache());
+            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.Supernovas, Unlocked = DateTime.UtcNow.AddDays(-3) });
+            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.DoubleFruit, Unlocked = DateTime.UtcNow.AddHours(-1) });
+            string message;
+            Assert.False(codes.CanUnlockAnotherCode(out message));
+            Assert.Contains("22:59:", message);
+        }
+
+        [Fact]
+        public void TheFileCacheKeepsValuesUnderHashedNamesUntilTheyExpire()
+        {
+            var directory = new CacheDirectoryManager();
+            var cache = new FileCacheDataProvider(directory);
+            cache.Set("alltime", new[] { 3, 4 }, DateTime.Now.AddMinutes(2));
+            cache.Set("lastweek", 7, DateTime.Now.AddSeconds(-1));
+            Assert.Equal(new[] { 3, 4 }, cache.Get<int[]>("alltime"));
+            Assert.True(directory.CacheFileExists("alltime", out var path));
+            Assert.StartsWith(Path.GetFullPath(Path.Combine(Home, "Library", "Caches")), Path.GetFullPath(path));
+            Assert.DoesNotContain("alltime", Path.GetFileName(path));
+
+            Assert.True(cache.HasKey("lastweek"));
+            Assert.Equal(0, cache.Get<int>("lastweek"));
+            Assert.False(cache.HasKey("lastweek"));
+
+            directory.Purge();
+            Assert.Null(cache.Get<int[]>("alltime"));
+        }
+
+        sealed class MemoryCache : ICacheDataProvider
+        {
+            readonly Dictionary<string, object> values = new Dictionary<string, object>();
+            public bool HasKey(string key) => values.ContainsKey(key);
+            public T Get<T>(string key) => values.TryGetValue(key, out var v) ? (T)v : default(T);
+            public void Set<T>(string key, T value, DateTime expiresAt) => values[key] = value;
+            public void Clear(string key) => values.Remove(key);
+        }
+    }
+}
