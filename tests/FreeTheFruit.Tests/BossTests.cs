@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -133,7 +132,7 @@ namespace FreeTheFruit.Tests
             Assert.False(codes.HasUnlockCode);
             string message;
             Assert.True(codes.Unlock(UnlockCodeViewModel.UnlockCodeValues[2], out message));
-            Assert.Contains(codes.Current.Code, new[] { UnlockCodes.FruitShower, UnlockCodes.SugarRush });
+            Assert.Contains(codes.Current.Code, new[] { UnlockCodes.FruitShower, UnlockCodes.ExtraLife });
             Assert.Equal(3, cache.Get<List<UnlockCode>>("unlockcodes").Count);
             Assert.False(codes.CanUnlockAnotherCode(out message));
         }
@@ -200,7 +199,7 @@ namespace FreeTheFruit.Tests
 
             public LiveGame(GameRun run)
             {
-                var port = typeof(GameRun).GetField("port", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(run);
+                var port = run.port;
                 var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "FreeTheFruit.Launcher.dll"))
                 {
                     RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,

@@ -12,7 +12,7 @@ namespace FreeTheFruit.Tests
     public sealed class GameRun : IDisposable
     {
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "ftf-test-" + Guid.NewGuid().ToString("N"));
-        readonly int port;
+        internal readonly int port;
         readonly string minVersion;
         Process server;
         readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();

@@ -60,18 +60,18 @@ namespace FreeTheFruit.Tests
         }
 
         [Fact]
-        public void TheCodeButtonOpensTheFormWhereAValidCodeUnlocksARewardAndClosesTheGate()
+        public void TheCodeButtonOpensTheFormWhereAValidCodeUnlocksARewardAndClosesTheGateAcrossARestart()
         {
             using (var run = new GameRun())
             {
                 var log = run.Play("wait 5", "frames 100", "tap 174 46", "frames 5", "type codeField nope", "views",
-                    "type codeField " + UnlockCodeViewModel.UnlockCodeValues[3].ToLower(), "views", "click closeButton", "wait 3",
-                    "tap 174 46", "frames 5", "views");
+                    "type codeField " + UnlockCodeViewModel.UnlockCodeValues[3].ToLower(), "views");
                 Assert.Contains("JumpToScreen: UnlockCode", log);
                 Assert.Contains(AppContent.UnlockCodeInvalid, log);
                 Assert.Contains("SaveCacheData: unlockcodes", log);
                 Assert.Contains("EditText #codeField visible disabled \"" + UnlockCodeViewModel.UnlockCodeValues[3] + "\"", log);
-                Assert.Contains("You can only enter a Zesty", log.Substring(log.LastIndexOf("> views")));
+                // The code outlives a restart, and the gate with it.
+                Assert.Contains("You can only enter a Zesty", run.Play("wait 5", "frames 100", "tap 174 46", "frames 5", "views"));
             }
         }
 

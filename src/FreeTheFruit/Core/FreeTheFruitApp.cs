@@ -105,6 +105,9 @@ namespace FreeTheFruit.Core
 
             var couponsModel = IoC.Resolve<CouponWalletViewModel>();
             couponsModel.Init();
+
+            var unlockCodeModel = IoC.Resolve<UnlockCodeViewModel>();
+            unlockCodeModel.Init();
         }
 
         public void SetScene(FreeTheFruitAppNode scene)
