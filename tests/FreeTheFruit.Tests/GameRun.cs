@@ -7,6 +7,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
+// The games run in real time, so the test classes run one at a time and their timings hold.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace FreeTheFruit.Tests
 {
     public sealed class GameRun : IDisposable

@@ -9,12 +9,12 @@ namespace FreeTheFruit.Tests
         {
             using (var run = new GameRun())
             {
-                var first = run.Play("wait 4", "scene");
+                var first = run.Play("wait 6", "scene");
                 Assert.Contains("MainActivity", first);
                 Assert.Contains("TitleScene", first);
                 Assert.Contains("btn_play", first);
                 Assert.Contains("POST /api/players -> 200", first);
-                var second = run.Play("wait 4");
+                var second = run.Play("wait 6");
                 Assert.Contains("/api/players/status -> 200", second);
                 Assert.DoesNotContain("POST /api/players -> 200", second);
             }
