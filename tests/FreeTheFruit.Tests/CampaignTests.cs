@@ -26,6 +26,7 @@ namespace FreeTheFruit.Tests
             for (int row = 0; row < 7; row++)
                 for (int col = 0; col < 5; col++)
                     commands.AddRange(new[] { $"swipe {20 + col * 54} {271 + row * 54} {74 + col * 54} {271 + row * 54}", "frames 40" });
+            commands.Add("scene");
             using (var run = new GameRun())
             {
                 var log = run.Play(commands.ToArray());
@@ -43,6 +44,9 @@ namespace FreeTheFruit.Tests
                 var resumed = After(paused, "> views");
                 Assert.DoesNotContain("#playButton", resumed.Substring(0, resumed.IndexOf("> swipe")));
                 Assert.Matches("Game_(3Combo_3A|4Combo_opt1)", resumed);
+                // Each match spends one of the 10 moves (digits "1 10"), unless the moves already ended the round.
+                var limit = Digits(After(resumed, "> scene"), "DigitViewPlump");
+                Assert.True(Regex.IsMatch(limit, "^([1-9]|10)$") || Regex.IsMatch(resumed, "GameScene: --- (Game over|Target reached)"), limit);
                 Assert.DoesNotContain("Unhandled exception", log);
             }
         }
