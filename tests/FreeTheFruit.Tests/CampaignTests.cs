@@ -14,7 +14,7 @@ namespace FreeTheFruit.Tests
         [Fact]
         public void FirstPlayRunsComicMapAndWalkthroughIntoARoundThatPausesAndResumes()
         {
-            var commands = new List<string> { "wait 4", "frames 120", "tap 187 620", "frames 400",
+            var commands = new List<string> { "wait 5", "frames 120", "tap 187 620", "frames 400",
                 "tap 328 620", "frames 200", "tap 328 620", "frames 300",
                 // Walkthrough: three taps, a swap that makes no match, then the Round1_Match3 swap.
                 "tap 187 200", "frames 100", "tap 187 200", "frames 100", "tap 187 200", "frames 100",
