@@ -1,10 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using FreeTheFruit.Core;
 using FreeTheFruit.Droid;
@@ -28,13 +24,7 @@ namespace FreeTheFruit.Tests
             using (var run = new GameRun())
             {
                 run.Play("wait 5");
-                // 500 rescued fruit, with the hash AppSettings keeps under "tmp": SHA-1 of "id-token-fruit".
-                var file = Path.Combine(run.DataFolder, "settings.json");
-                var settings = JsonNode.Parse(File.ReadAllText(file));
-                settings["user.fruitblended"] = "500";
-                var hash = SHA1.HashData(Encoding.UTF8.GetBytes($"{settings["user.id"]}-{settings["user.token"]}-500"));
-                settings["tmp"] = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
-                File.WriteAllText(file, settings.ToJsonString());
+                run.SaveRescuedFruit(500);
                 var log = run.Play("wait 5", "frames 100", "tap 374 620", "wait 3", "frames 100",
                     "click blender_next_button", "wait 1", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
                     "hold 275 5 200", "wait 5", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
@@ -107,16 +97,6 @@ namespace FreeTheFruit.Tests
             public string Name => "test";
             public string ModelName => "test";
             public string AppVersion => "1.0";
-        }
-
-        /// <summary>The wallet's cache, kept in memory.</summary>
-        sealed class MemoryCache : ICacheDataProvider
-        {
-            readonly Dictionary<string, object> values = new Dictionary<string, object>();
-            public bool HasKey(string key) => values.ContainsKey(key);
-            public T Get<T>(string key) => values.TryGetValue(key, out var v) ? (T)v : default(T);
-            public void Set<T>(string key, T value, DateTime expiresAt) => values[key] = value;
-            public void Clear(string key) => values.Remove(key);
         }
     }
 }

@@ -6,9 +6,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using FreeTheFruit.Core;
 using Xunit;
@@ -73,16 +71,8 @@ namespace FreeTheFruit.Tests
             using (var run = new GameRun())
             {
                 run.Play("wait 5");
-                // Saved progress: 100 rescued fruit (so Play opens the map) and both tutorials done,
-                // with the hash AppSettings keeps under "tmp": SHA-1 of "id-token-fruit".
-                var file = Path.Combine(run.DataFolder, "settings.json");
-                var settings = JsonNode.Parse(File.ReadAllText(file));
-                settings["user.fruitblended"] = "100";
-                settings["user.tutorialcomplete.round1"] = "True";
-                settings["user.tutorialcomplete.boss"] = "True";
-                var hash = SHA1.HashData(Encoding.UTF8.GetBytes($"{settings["user.id"]}-{settings["user.token"]}-100"));
-                settings["tmp"] = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
-                File.WriteAllText(file, settings.ToJsonString());
+                // Saved progress: 100 rescued fruit (so Play opens the map) and both tutorials done.
+                run.SaveRescuedFruit(100, "user.tutorialcomplete.round1", "user.tutorialcomplete.boss");
 
                 using (var game = new LiveGame(run))
                 {
@@ -232,15 +222,6 @@ namespace FreeTheFruit.Tests
                 game.StandardInput.Close();
                 if (!game.WaitForExit(10000)) game.Kill(true);
             }
-        }
-
-        sealed class MemoryCache : ICacheDataProvider
-        {
-            readonly Dictionary<string, object> values = new Dictionary<string, object>();
-            public bool HasKey(string key) => values.ContainsKey(key);
-            public T Get<T>(string key) => values.TryGetValue(key, out var v) ? (T)v : default(T);
-            public void Set<T>(string key, T value, DateTime expiresAt) => values[key] = value;
-            public void Clear(string key) => values.Remove(key);
         }
     }
 }

@@ -81,6 +81,19 @@ namespace FreeTheFruit.Tests
             }
         }
 
+        /// <summary>Saves the rescued fruit with the hash AppSettings keeps under "tmp" (SHA-1 of
+        /// "id-token-fruit"), and sets each of the given settings to True.</summary>
+        public void SaveRescuedFruit(int fruit, params string[] flags)
+        {
+            var file = Path.Combine(DataFolder, "settings.json");
+            var settings = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file));
+            settings["user.fruitblended"] = fruit.ToString();
+            foreach (var flag in flags) settings[flag] = "True";
+            var hash = System.Security.Cryptography.SHA1.HashData(System.Text.Encoding.UTF8.GetBytes($"{settings["user.id"]}-{settings["user.token"]}-{fruit}"));
+            settings["tmp"] = Convert.ToBase64String(hash).Replace("+", "-").Replace("/", "_");
+            File.WriteAllText(file, settings.ToJsonString());
+        }
+
         public void Dispose()
         {
             if (server != null && !server.HasExited) server.Kill(true);

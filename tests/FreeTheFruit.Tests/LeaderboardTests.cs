@@ -1,7 +1,6 @@
 // Issue 16: the leaderboard with Facebook, the terms and the unlock code, from the title screen,
 // and the rules they rest on.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text.Json.Nodes;
 using FreeTheFruit.Core;
@@ -119,15 +118,6 @@ namespace FreeTheFruit.Tests
 
             directory.Purge();
             Assert.Null(cache.Get<int[]>("alltime"));
-        }
-
-        sealed class MemoryCache : ICacheDataProvider
-        {
-            readonly Dictionary<string, object> values = new Dictionary<string, object>();
-            public bool HasKey(string key) => values.ContainsKey(key);
-            public T Get<T>(string key) => values.TryGetValue(key, out var v) ? (T)v : default(T);
-            public void Set<T>(string key, T value, DateTime expiresAt) => values[key] = value;
-            public void Clear(string key) => values.Remove(key);
         }
     }
 }
