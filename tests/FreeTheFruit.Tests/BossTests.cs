@@ -4,7 +4,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -178,8 +177,7 @@ namespace FreeTheFruit.Tests
             return best;
         }
 
-        /// <summary>The launcher started as GameRun starts it, against that run's server and data
-        /// folder, typed to a batch at a time so a test can read the board before it moves.</summary>
+        /// <summary>The game of a GameRun, typed to a batch at a time so a test can read the board before it moves.</summary>
         sealed class LiveGame : IDisposable
         {
             readonly Process game;
@@ -189,15 +187,7 @@ namespace FreeTheFruit.Tests
 
             public LiveGame(GameRun run)
             {
-                var port = run.port;
-                var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "FreeTheFruit.Launcher.dll"))
-                {
-                    RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-                    WorkingDirectory = AppContext.BaseDirectory,
-                };
-                info.Environment["FREETHEFRUIT_DATA"] = run.DataFolder;
-                info.Environment["FREETHEFRUIT_API"] = "http://127.0.0.1:" + port;
-                game = Process.Start(info);
+                game = Process.Start(run.Game());
                 game.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
                 game.ErrorDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
                 game.BeginOutputReadLine();

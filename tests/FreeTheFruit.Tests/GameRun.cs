@@ -15,7 +15,7 @@ namespace FreeTheFruit.Tests
     public sealed class GameRun : IDisposable
     {
         public readonly string DataFolder = Path.Combine(Path.GetTempPath(), "ftf-test-" + Guid.NewGuid().ToString("N"));
-        internal readonly int port;
+        readonly int port;
         readonly string minVersion;
         Process server;
         readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();
@@ -59,12 +59,18 @@ namespace FreeTheFruit.Tests
             return info;
         }
 
-        /// <summary>Starts the game, types the commands (one a line) and returns all it printed, then what the server logged.</summary>
-        public string Play(params string[] commands)
+        /// <summary>The game, pointed at this run's server and data folder, as the start command runs it.</summary>
+        internal ProcessStartInfo Game()
         {
             var info = Start("FreeTheFruit.Launcher.dll");
             info.Environment["FREETHEFRUIT_API"] = "http://127.0.0.1:" + port;
-            using (var game = Process.Start(info))
+            return info;
+        }
+
+        /// <summary>Starts the game, types the commands (one a line) and returns all it printed, then what the server logged.</summary>
+        public string Play(params string[] commands)
+        {
+            using (var game = Process.Start(Game()))
             {
                 var error = game.StandardError.ReadToEndAsync();
                 var output = game.StandardOutput.ReadToEndAsync();
