@@ -181,7 +181,7 @@ api.MapPost("/players/score", (HttpContext ctx, ScoreBody b) =>
 
 // Blend rule: under 10 fruit wins nothing ({"id":0}, not recorded, the game keeps its fruit); 10-49 wins
 // "$1 Off Any Zesty", 50-199 "$5 Zesty", 200+ "Free Zesty". A win records the score on the boards and a
-// coupon valid for 14 days.
+// coupon valid for 7 days.
 api.MapPost("/players/blend", (HttpContext ctx, int score) =>
 {
     lock (gate)
@@ -197,7 +197,7 @@ api.MapPost("/players/blend", (HttpContext ctx, int score) =>
         }
         var (type, programid, name) = score >= 200 ? ("free-original", "990051", "Free Zesty") : score >= 50 ? ("discount", "990076", "$5 Zesty") : ("discount", "990073", "$1 Off Any Zesty");
         var id = coupons.Count + 1;
-        var prize = new Prize { id = id, name = name, programid = programid, type = type, barcode = $"FTF{programid}{id:D6}", status = "claimed", expires = iso(DateTime.UtcNow.AddDays(14)) };
+        var prize = new Prize { id = id, name = name, programid = programid, type = type, barcode = $"FTF{programid}{id:D6}", status = "claimed", expires = iso(DateTime.UtcNow.AddDays(7)) };
         coupons.Add((player.id, prize));
         entries.Add((player.id, score, DateTime.UtcNow));
         return Results.Ok(prize);

@@ -35,6 +35,7 @@ namespace FreeTheFruit.Tests
                 Assert.Contains("BlenderTutorial: Complete", log);
                 Assert.Contains("GET /api/players/1/coupons -> 200", log);
                 Assert.Contains("LinearLayout #barcodeLayout visible", log);
+                Assert.Contains("TextView #expiryLabel visible \"Expires in 6 days\"", log);
                 Assert.Contains("POST /api/players/redeem?prize=1 -> 200", log);
                 Assert.Contains("TextView #expiryLabel visible \"Redeemed on", log);
                 Assert.DoesNotContain("Unhandled exception", log);

@@ -1,4 +1,4 @@
-// Issue 14: the rules the boss battle and the unlock-code rewards rest on, through the game's own classes.
+// The rules the boss battle and the unlock-code rewards rest on, through the game's own classes.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Issue 13: a campaign round with its walkthrough and pause, and the match, move and round rules it
+// A campaign round with its walkthrough and pause, and the match, move and round rules it
 // rests on, through the game's own classes.
 using System.Collections.Generic;
 using System.Drawing;

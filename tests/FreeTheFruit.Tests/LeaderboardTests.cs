@@ -1,4 +1,4 @@
-// Issue 16: the leaderboard with Facebook, the terms and the unlock code, from the title screen,
+// The leaderboard with Facebook, the terms and the unlock code, from the title screen,
 // and the rules they rest on.
 using System;
 using System.IO;
