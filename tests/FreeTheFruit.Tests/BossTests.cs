@@ -126,6 +126,32 @@ namespace FreeTheFruit.Tests
             Assert.False(codes.CanUnlockAnotherCode(out message));
         }
 
+        [Theory]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower }, UnlockCodes.ExtraLife)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.Supernovas)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.DoubleFruit)]
+        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife, UnlockCodes.FruitShower }, UnlockCodes.ExtraMoves)]
+        public void AfterTheGateARewardKeepsEachKindsShare(UnlockCodes[] history, UnlockCodes expected)
+        {
+            var codes = new UnlockCodeViewModel(new MemoryCache());
+            foreach (var code in history)
+                codes.UnlockedCodes.Add(new UnlockCode { Code = code, CodeType = code.CodeType(), Unlocked = DateTime.UtcNow.AddDays(-2), IsActivated = true });
+            string message;
+            Assert.True(codes.Unlock(UnlockCodeViewModel.UnlockCodeValues[0], out message));
+            Assert.Equal(expected, codes.Current.Code);
+        }
+
+        [Fact]
+        public void TheGateCountsFromTheNewestCode()
+        {
+            var codes = new UnlockCodeViewModel(new MemoryCache());
+            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.Supernovas, Unlocked = DateTime.UtcNow.AddDays(-3) });
+            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.DoubleFruit, Unlocked = DateTime.UtcNow.AddHours(-1) });
+            string message;
+            Assert.False(codes.CanUnlockAnotherCode(out message));
+            Assert.Contains("22:59:", message);
+        }
+
         /// <summary>The best swap on the shown board, as a swipe: the most tiles lined up, the round's
         /// target fruit counting ten times each; null while the board is not all in place.</summary>
         static string BestSwipe(string scene)

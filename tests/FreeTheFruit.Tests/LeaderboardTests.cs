@@ -74,32 +74,6 @@ namespace FreeTheFruit.Tests
             }
         }
 
-        [Theory]
-        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower }, UnlockCodes.ExtraLife)]
-        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.Supernovas)]
-        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife }, UnlockCodes.DoubleFruit)]
-        [InlineData(new[] { UnlockCodes.Supernovas, UnlockCodes.Supernovas, UnlockCodes.DoubleFruit, UnlockCodes.DoubleFruit, UnlockCodes.FruitShower, UnlockCodes.ExtraLife, UnlockCodes.FruitShower }, UnlockCodes.ExtraMoves)]
-        public void AfterTheGateARewardKeepsEachKindsShare(UnlockCodes[] history, UnlockCodes expected)
-        {
-            var codes = new UnlockCodeViewModel(new MemoryCache());
-            foreach (var code in history)
-                codes.UnlockedCodes.Add(new UnlockCode { Code = code, CodeType = code.CodeType(), Unlocked = DateTime.UtcNow.AddDays(-2), IsActivated = true });
-            string message;
-            Assert.True(codes.Unlock(UnlockCodeViewModel.UnlockCodeValues[0], out message));
-            Assert.Equal(expected, codes.Current.Code);
-        }
-
-        [Fact]
-        public void TheGateCountsFromTheNewestCode()
-        {
-            var codes = new UnlockCodeViewModel(new MemoryCache());
-            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.Supernovas, Unlocked = DateTime.UtcNow.AddDays(-3) });
-            codes.UnlockedCodes.Add(new UnlockCode { Code = UnlockCodes.DoubleFruit, Unlocked = DateTime.UtcNow.AddHours(-1) });
-            string message;
-            Assert.False(codes.CanUnlockAnotherCode(out message));
-            Assert.Contains("22:59:", message);
-        }
-
         [Fact]
         public void TheFileCacheKeepsValuesUnderHashedNamesUntilTheyExpire()
         {
