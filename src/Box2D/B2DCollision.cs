@@ -65,10 +65,9 @@ namespace Box2D
         }
 
         /// <summary>
-        /// For two non-circle fixtures, sums every manifold slot up to b2_maxManifoldPoints,
-        /// whatever the manifold's point count, and divides by that fixed number. With two slots at
-        /// (1,0) and (3,0) the result is (2,0). If either fixture is a circle, the first world
-        /// point is returned.
+        /// For two non-circle fixtures, averages the manifold's points, as many as its point
+        /// count. With two points at (1,0) and (3,0) the result is (2,0); with one point it is that
+        /// point. If either fixture is a circle, the first world point is returned.
         /// </summary>
         public b2Vec2 GetContactPointAverage()
         {
@@ -78,12 +77,13 @@ namespace Box2D
             {
                 float totalX = 0.0f;
                 float totalY = 0.0f;
-                for(int i = 0; i < b2Settings.b2_maxManifoldPoints; i++)
+                int pointCount = Contact.Manifold.pointCount;
+                for(int i = 0; i < pointCount; i++)
                 {
                     totalX += worldManifold.points[i].x;
                     totalY += worldManifold.points[i].y;
                 }
-                return new b2Vec2(totalX / b2Settings.b2_maxManifoldPoints, totalY / b2Settings.b2_maxManifoldPoints);
+                return new b2Vec2(totalX / pointCount, totalY / pointCount);
             }
             return worldManifold.points[0];
         }
@@ -262,8 +262,7 @@ namespace Box2D
         }
         /// <summary>
         /// Begin and End version; the queued data carries neither manifold nor impulse. Bodies
-        /// whose user data is not a B2DObject give null here. In the group branch, the other body
-        /// must carry a B2DObject, because its ContactGroup is read without a null check.
+        /// whose user data is not a B2DObject give null here, and match no listener.
         /// </summary>
         private void findContact(b2Contact contact, B2DContactType contactType)
         {
@@ -302,11 +301,11 @@ namespace Box2D
                             // listener for -1 matches any such object. With a listener for group 3
                             // and fixture B's object in group 3, the event is queued with A as
                             // owner.
-                            if (listener.ContactOwner == contactObjectA && listener.ContactGroup == contactObjectB.ContactGroup)
+                            if (listener.ContactOwner == contactObjectA && contactObjectB != null && listener.ContactGroup == contactObjectB.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectA, contact.GetFixtureA(), contactObjectB, contact.GetFixtureB(), contact), listener.ContactHandler);
                             }
-                            else if (listener.ContactOwner == contactObjectB && listener.ContactGroup == contactObjectA.ContactGroup)
+                            else if (listener.ContactOwner == contactObjectB && contactObjectA != null && listener.ContactGroup == contactObjectA.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectB, contact.GetFixtureB(), contactObjectA, contact.GetFixtureA(), contact), listener.ContactHandler);
                             }
@@ -347,11 +346,11 @@ namespace Box2D
                     {
                         if (listener.ContactOwner != null && !listener.ContactOwner.Destroyed)
                         {
-                            if (listener.ContactOwner == contactObjectA && listener.ContactGroup == contactObjectB.ContactGroup)
+                            if (listener.ContactOwner == contactObjectA && contactObjectB != null && listener.ContactGroup == contactObjectB.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectA, contact.GetFixtureA(), contactObjectB, contact.GetFixtureB(), contact, oldManifold), listener.ContactHandler);
                             }
-                            else if (listener.ContactOwner == contactObjectB && listener.ContactGroup == contactObjectA.ContactGroup)
+                            else if (listener.ContactOwner == contactObjectB && contactObjectA != null && listener.ContactGroup == contactObjectA.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectB, contact.GetFixtureB(), contactObjectA, contact.GetFixtureA(), contact, oldManifold), listener.ContactHandler);
                             }
@@ -392,11 +391,11 @@ namespace Box2D
                     {
                         if (listener.ContactOwner != null && !listener.ContactOwner.Destroyed)
                         {
-                            if (listener.ContactOwner == contactObjectA && listener.ContactGroup == contactObjectB.ContactGroup)
+                            if (listener.ContactOwner == contactObjectA && contactObjectB != null && listener.ContactGroup == contactObjectB.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectA, contact.GetFixtureA(), contactObjectB, contact.GetFixtureB(), contact, impulse), listener.ContactHandler);
                             }
-                            else if (listener.ContactOwner == contactObjectB && listener.ContactGroup == contactObjectA.ContactGroup)
+                            else if (listener.ContactOwner == contactObjectB && contactObjectA != null && listener.ContactGroup == contactObjectA.ContactGroup)
                             {
                                 contactEvents.Add(new B2DContactData(listener.ContactType, contactObjectB, contact.GetFixtureB(), contactObjectA, contact.GetFixtureA(), contact, impulse), listener.ContactHandler);
                             }

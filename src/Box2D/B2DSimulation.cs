@@ -98,6 +98,9 @@ namespace Box2D
         
         public void Update(float timeStep = DefaultTimeStep)
         {
+            // Once CleanUp has run there is no world left to step.
+            if (this.World == null) { return; }
+
             // The listener is called by the world during Step, so contacts are processed here only
             // after the whole step has finished.
             this.World.Step(timeStep, this.VelocityIterations, this.PositionIterations);

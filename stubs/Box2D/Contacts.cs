@@ -35,6 +35,11 @@ namespace Box2D.Dynamics.Contacts
             return FixtureB;
         }
 
+        public b2Manifold Manifold
+        {
+            get { return new b2Manifold { pointCount = contact.Manifold.PointCount }; }
+        }
+
         public void GetWorldManifold(ref b2WorldManifold worldManifold)
         {
             Vector2 normal;

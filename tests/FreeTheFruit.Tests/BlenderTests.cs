@@ -1,7 +1,13 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Box2D;
+using Box2D.Collision.Shapes;
+using Box2D.Common;
+using Box2D.Dynamics;
 using FreeTheFruit.Core;
 using FreeTheFruit.Droid;
 using Xunit;
@@ -40,6 +46,31 @@ namespace FreeTheFruit.Tests
                 Assert.Contains("TextView #expiryLabel visible \"Redeemed on", log);
                 Assert.DoesNotContain("Unhandled exception", log);
             }
+        }
+
+        [Fact]
+        public void GroupListenersPassOverBodiesWithoutAnObjectAndTakeTheOneCornerPointTouched()
+        {
+            var simulation = new B2DSimulation(new b2Vec2(0, 10));
+            // Ground made straight on the world, with no B2DObject as its user data.
+            var ground = simulation.World.CreateBody(new b2BodyDef { position = new b2Vec2(0, 5), type = b2BodyType.b2_staticBody });
+            var groundShape = new b2PolygonShape();
+            groundShape.SetAsBox(3, 0.5f);
+            ground.CreateFixture(new b2FixtureDef { shape = groundShape });
+            // A shelf in group 3 whose top lies at y 4.5.
+            simulation.CreateBox(b2BodyType.b2_staticBody, new PointF(640, 320), new SizeF(192, 64), 0, null, 3);
+            var points = new List<b2Vec2>();
+            // Boxes turned 45 degrees land on a corner: one on the ground, one on the shelf.
+            foreach (var x in new[] { 0f, 640f })
+            {
+                var box = simulation.CreateBox(b2BodyType.b2_dynamicBody, new PointF(x, 256), new SizeF(32, 32), 0.7853982f);
+                foreach (B2DContactType type in Enum.GetValues(typeof(B2DContactType)))
+                    simulation.ContactListener.AddContactEventListener(box, 3, type, data => { if (data.ContactType == B2DContactType.Begin) points.Add(data.GetContactPointAverage()); });
+            }
+            for (int i = 0; i < 60; i++) simulation.Update();
+            var point = Assert.Single(points);
+            Assert.InRange(point.x, 9.9f, 10.1f);
+            Assert.InRange(point.y, 4.4f, 4.6f);
         }
 
         [Fact]
