@@ -100,10 +100,12 @@ namespace FreeTheFruit.Tests
         {
             Assert.Equal("Expired", DateTime.Now.AddMinutes(-1).FriendlyExpiry());
             Assert.Equal("Expires in 3 days", DateTime.Now.AddDays(3).AddHours(2).FriendlyExpiry());
-            Assert.Equal("Expires in 7 days", DateTime.Now.AddDays(8).AddHours(2).FriendlyExpiry());
+            Assert.Equal("Expires in 29 hours", DateTime.Now.AddDays(1).AddHours(5).AddMinutes(10).FriendlyExpiry());
             Assert.Equal("Expires in 5 hours", DateTime.Now.AddHours(5).AddMinutes(10).FriendlyExpiry());
-            var later = DateTime.Now.AddDays(20);
+            var later = DateTime.Now.AddDays(8).AddHours(2);
             Assert.Equal("Expires " + later.ToString("dd/MM/yy"), later.FriendlyExpiry());
+            // A coupon without an expiry never expires, so none is shown.
+            Assert.Equal(string.Empty, new Prize { status = "claimed" }.FriendlyExpiry());
         }
 
         [Fact]

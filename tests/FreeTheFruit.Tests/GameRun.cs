@@ -18,6 +18,8 @@ namespace FreeTheFruit.Tests
         readonly int port;
         readonly string minVersion;
         Process server;
+        /// <summary>The game's locale (LC_ALL), when set.</summary>
+        public string Locale;
         readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();
 
         public GameRun(bool withServer = true, string minVersion = null)
@@ -64,6 +66,7 @@ namespace FreeTheFruit.Tests
         {
             var info = Start("FreeTheFruit.Launcher.dll");
             info.Environment["FREETHEFRUIT_API"] = "http://127.0.0.1:" + port;
+            if (Locale != null) info.Environment["LC_ALL"] = Locale;
             return info;
         }
 

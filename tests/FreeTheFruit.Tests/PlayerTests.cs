@@ -12,7 +12,8 @@ namespace FreeTheFruit.Tests
         [Fact]
         public void RejectedTokenLogsInAgainAndOldVersionShowsTheUpdateAlert()
         {
-            using (var run = new GameRun(minVersion: "99.0"))
+            // Version 1.0 on a device whose locale writes decimals with a comma.
+            using (var run = new GameRun(minVersion: "2.0") { Locale = "de_DE.UTF-8" })
             {
                 var first = run.Play("wait 5", "click button1");
                 Assert.Contains("[Android] Alert: Fresh is best!", first);
@@ -26,6 +27,24 @@ namespace FreeTheFruit.Tests
                 Assert.Contains("/api/players/status -> 401", second);
                 Assert.Contains("POST /api/players/login -> 200", second);
                 Assert.DoesNotContain("POST /api/players -> 200", second);
+            }
+        }
+
+        [Fact]
+        public void SavedValuesThatNoLongerMatchTheirHashAreClearedForANewPlayerWhoOutlivesARestart()
+        {
+            using (var run = new GameRun())
+            {
+                run.Play("wait 5");
+                // The fruit count is saved but its hash is not, as when a write is cut short.
+                var file = Path.Combine(run.DataFolder, "settings.json");
+                var settings = JsonNode.Parse(File.ReadAllText(file));
+                settings["user.fruitblended"] = "500";
+                File.WriteAllText(file, settings.ToJsonString());
+                Assert.Contains("POST /api/players -> 200", run.Play("wait 5"));
+                var third = run.Play("wait 5");
+                Assert.Contains("/api/players/status -> 200", third);
+                Assert.DoesNotContain("POST /api/players -> 200", third);
             }
         }
 

@@ -397,10 +397,9 @@ namespace FreeTheFruit.Core
 
 		public static void Clear()
 		{
-			// Removes the stored user and tutorial values. The static cached fields are not reset,
-			// so getters in this process keep returning their last values until those values are
-			// set again.
-			Settings.Remove("hash");
+			// Removes the stored hash, user and tutorial values, and forgets their cached copies, so
+			// getters read the store again and setters write to it.
+			Settings.Remove(HashKey);
 			Settings.Remove(UserIdKey);
 			Settings.Remove(UserGuidKey);
 			Settings.Remove(UserTokenKey);
@@ -409,6 +408,14 @@ namespace FreeTheFruit.Core
 			Settings.Remove(BossTutorialCompleteKey);
 			Settings.Remove(BlenderTutorialCompleteKey);
 			Settings.Remove(VictoryBlenderTutorialCompleteKey);
+
+			userID = null;
+			userToken = null;
+			fruitBlended = null;
+			round1TutorialComplete = null;
+			bossTutorialComplete = null;
+			blenderTutorialComplete = null;
+			victoryBlenderTutorialComplete = null;
 		}
 
 		public static void SaveUserTokenValues(int userid, string token)

@@ -149,11 +149,11 @@ namespace FreeTheFruit.Core
 
 		/// <summary>
 		/// Number of fruit bodies spawned; Progress is the sliced share of it, e.g. 60 spawned with
-		/// 15 still in allFruit gives 1 - 15/60 = 0.75.
+		/// 15 still in allFruit gives 1 - 15/60 = 0.75, and none spawned gives 0.
 		/// </summary>
 		int startAmount;
 		//allow 6% of rescued fruit to actually be blended
-		public float Progress { get{ return 1f - (float)allFruit.Count / startAmount; } }
+		public float Progress { get{ return startAmount > 0 ? 1f - (float)allFruit.Count / startAmount : 0f; } }
 
 		public DisplayObject BackButtonView
 		{
@@ -538,7 +538,7 @@ namespace FreeTheFruit.Core
 			if(status == null)
 			{
 				serverStartTime = DateTime.Now;
-				lastBlendTime = DateTime.Now.ToUniversalTime(); //for test
+				lastBlendTime = AppSettings.LastBlendedDate;
 			}
 			else
 			{
@@ -619,6 +619,9 @@ namespace FreeTheFruit.Core
 			if(state == State.Locked)
 			{
 				lockoutView.RemoveFromParent();
+				Remove(hoursField);
+				Remove(minutesField);
+				Remove(secondsField);
 			}
 			state = BlenderNode.State.Home;
 			if(tween)
@@ -707,6 +710,9 @@ namespace FreeTheFruit.Core
 			if(remainingTime.TotalDays >= 1)
 			{
 				lockoutView.RemoveFromParent();
+				Remove(hoursField);
+				Remove(minutesField);
+				Remove(secondsField);
 				state = BlenderNode.State.Blend;
 
 				bool enabled = AppSettings.RescuedFruit >= MIN_FRUIT_TO_BLEND;
@@ -952,9 +958,9 @@ namespace FreeTheFruit.Core
 						PulseFruit(false, true);
 					}
 
-					// Maps Progress onto dial frames, e.g. 20 frames at Progress 0.5 gives 1 +
-					// (int)(10 - 1) = frame 10.
-					dial.GotoAndStop(1 + (int)(Progress * dial.TotalFrames - 1));
+					// Maps Progress onto dial frames 1 to TotalFrames, e.g. 20 frames at Progress
+					// 0.5 gives 1 + (int)(0.5 * 19) = frame 10.
+					dial.GotoAndStop(1 + (int)(Progress * (dial.TotalFrames - 1)));
 				}
 				else
 				{

@@ -74,7 +74,7 @@ namespace FreeTheFruit.Core
 			var continueButtonView = (graphicsEngine.LoadFromTemplate("ButtonNext") as AnimatedDisplayObject);
 			View.AddChild(continueButtonView);
 			AlignToScreen(continueButtonView, Alignment.Right, Alignment.Bottom, 15);
-			AddButton(continueButtonView, () =>
+			continueButton = AddButton(continueButtonView, () =>
 			{
 				continueButton.DisplayObject.RemoveFromParent();
 				App.JumpToScreen(AppScreens.LevelIntro);

@@ -29,9 +29,9 @@ namespace FreeTheFruit.Core {
 		public bool Unlock (string code, out string result)
 		{
 			result = string.Empty;
-			// The input is upper-cased before the lookup, so matching ignores case only while the
-			// list entries stay upper case.
-			if (string.IsNullOrEmpty (code) || !UnlockCodeValues.Contains (code.ToUpper ())) {
+			// The input is upper-cased (whatever the device's language) before the lookup, so
+			// matching ignores case only while the list entries stay upper case.
+			if (string.IsNullOrEmpty (code) || !UnlockCodeValues.Contains (code.ToUpperInvariant ())) {
 				result = AppContent.UnlockCodeInvalid;
 				return false;
 			}

@@ -354,9 +354,9 @@ namespace FreeTheFruit.Core
 				case UnlockCodes.ExtraMoves:
 
 					// ExtraMoves replaces the starting limit with LimitValue + 5, e.g. 20 moves
-					// becomes 25, and resets healthMax too so bar and tracking percentages stay
-					// relative to the new value.
-					health = healthMax = levelRules.LimitValue + 5;
+					// becomes 25 (a time limit gets 5 more seconds, in frames), and resets
+					// healthMax too so bar and tracking percentages stay relative to the new value.
+					health = healthMax = levelRules.LimitType == LimitType.Time ? SecondsToFrames(levelRules.LimitValue + 5) : levelRules.LimitValue + 5;
 					unlockCode.Activated();
 
 					break;
@@ -1544,7 +1544,7 @@ namespace FreeTheFruit.Core
 			}
 
 			// rhs
-			if (x < COLUMNS - 1 - 1)
+			if (x < COLUMNS - 1)
 			{
 				if (tiles[x + 1][y].State == TileState.Matched)
 				{
@@ -1562,7 +1562,7 @@ namespace FreeTheFruit.Core
 			}
 
 			// bottom
-			if (y < ROWS - 1 - 1)
+			if (y < ROWS - 1)
 			{
 				if (tiles[x][y + 1].State == TileState.Matched)
 				{
@@ -2427,8 +2427,8 @@ namespace FreeTheFruit.Core
 			// When the round is over nothing else runs, so input stays off for the end screens.
 			if (!TestIsRoundFinished())
 			{
-				// test next move selection after each cascade action
-				AddCoroutine(CheckMovesPossible(true));
+				// test next move selection after each cascade action; input waits for any reshuffle
+				yield return AddCoroutine(CheckMovesPossible(true));
 
 				// hints regarding first rogue encounter
 				if (flagShowRogueFruitHint)

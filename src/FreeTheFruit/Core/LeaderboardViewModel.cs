@@ -100,13 +100,10 @@ namespace FreeTheFruit.Core
 							{
 								var currentList = data.ToList();
 
-								// Ranks 14 and 15 are appended, but ranks 3 to 12 are not, because
-								// the first rank is below 10.
-								if(ranking.First().rank >= 10)
-								{
-									currentList.AddRange(ranking);
-									data = currentList.ToArray();
-								}
+								// Only the ranks below the top ten are appended: ranks 9 to 13
+								// add 11, 12 and 13.
+								currentList.AddRange(ranking.Where(x => x.rank > 10));
+								data = currentList.ToArray();
 							}
 						}
 					}

@@ -29,20 +29,15 @@ namespace FreeTheFruit.Core
 				return "Expired";
 			}
 
-			// TimeSpan.Days, Hours, Minutes and Seconds are separate components, not totals, so
-			// each check below sees only its own part. For example, 3 days 5 hours has Days 3 and
-			// gives "Expires in 3 days".
+			// Days counts whole days; below two days the totals in hours, minutes or seconds are
+			// shown. For example, 3 days 5 hours gives "Expires in 3 days" and 1 day 5 hours
+			// gives "Expires in 29 hours".
 			var timespan = value.Subtract(DateTime.Now);
 
 			// anything above 7 days just show the date.
-			if (timespan.Days > 8)
-			{
-				return string.Format("Expires {0}", value.ToString("dd/MM/yy"));
-			}
-
 			if (timespan.Days > 7)
 			{
-				return string.Format("Expires in {0} days", 7);
+				return string.Format("Expires {0}", value.ToString("dd/MM/yy"));
 			}
 
 			if (timespan.Days > 1)
@@ -50,19 +45,19 @@ namespace FreeTheFruit.Core
 				return string.Format("Expires in {0} days", timespan.Days);
 			}
 
-			if (timespan.Hours > 1)
+			if ((int)timespan.TotalHours > 1)
 			{
-				return string.Format("Expires in {0} hours", timespan.Hours);
+				return string.Format("Expires in {0} hours", (int)timespan.TotalHours);
 			}
 
-			if (timespan.Minutes > 1)
+			if ((int)timespan.TotalMinutes > 1)
 			{
-				return string.Format("Expires in {0} minutes", timespan.Minutes);
+				return string.Format("Expires in {0} minutes", (int)timespan.TotalMinutes);
 			}
 
-			if (timespan.Seconds > 1)
+			if ((int)timespan.TotalSeconds > 1)
 			{
-				return string.Format("Expires in {0} seconds", timespan.Seconds);
+				return string.Format("Expires in {0} seconds", (int)timespan.TotalSeconds);
 			}
 
 			return "Expired";
@@ -80,7 +75,8 @@ namespace FreeTheFruit.Core
 		{
 			var expiry = value.expires.ToDate();
 
-			return expiry.FriendlyExpiry();
+			// A missing expiry (MinValue) never expires, so there is nothing to show.
+			return expiry == DateTime.MinValue ? string.Empty : expiry.FriendlyExpiry();
 		}
 
 		public static bool IsRedeemed(this Prize value)

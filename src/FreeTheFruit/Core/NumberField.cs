@@ -100,10 +100,10 @@ namespace FreeTheFruit.Core
 
 				character.GotoAndStop (frame);
 				DisplayObject.AddChild (character);
-				// x1 is the running edge: each glyph sits Spacing past it, and x1 then advances by
-				// that glyph's right bound.
+				// x1 is the running edge: each glyph sits Spacing past it, and x1 then moves to
+				// that glyph's right edge.
 				character.X = x1 + Spacing;
-				x1 += character.GetBounds (null).Right;
+				x1 = character.X + character.GetBounds (null).Right;
 			}
 
 			redraw = false;

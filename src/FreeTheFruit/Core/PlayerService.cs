@@ -79,9 +79,10 @@ namespace FreeTheFruit.Core {
 				var deviceId = deviceService.DeviceId;
 				// A device Name "Pixel" and ModelName "XL" give "Pixel (XL)".
 				var modelName = string.Format("{0} ({1})", deviceService.Name, deviceService.ModelName);
-				// Only FlurlHttpException is caught, so a version string that can't be converted
-				// to a double escapes to the caller.
-				var version = System.Convert.ToDouble(deviceService.AppVersion);
+				// The version name is dotted ("1.0") whatever the device's locale. Only
+				// FlurlHttpException is caught, so a version string that can't be converted to a
+				// double escapes to the caller.
+				var version = System.Convert.ToDouble(deviceService.AppVersion, System.Globalization.CultureInfo.InvariantCulture);
 				var payload = new {
 					version = version,
 					deviceName = modelName,

@@ -170,6 +170,7 @@ namespace FreeTheFruit.Core {
 			if(IsFruit && previousState != State) {
 				PlayFaceLabel(faceLabel);
 			}
+			previousState = State;
 		}
 
 		/// <summary>
