@@ -69,8 +69,7 @@ namespace Android.App
             activities.Remove(activity);
             if (wasCurrent && Current != null)
             {
-                Current.Stopped = false;
-                Current.OnStart();
+                Restart(Current);
                 Resume(Current);
             }
             if (!activity.Stopped)
@@ -81,14 +80,29 @@ namespace Android.App
             activity.OnDestroy();
         }
 
+        /// <summary>The app goes to the background: the front activity is paused, then stopped.</summary>
         public static void PauseCurrent()
         {
-            if (Current != null) Pause(Current);
+            if (Current == null) return;
+            Pause(Current);
+            if (Current.Stopped) return;
+            Current.Stopped = true;
+            Current.OnStop();
         }
 
+        /// <summary>The app comes back: the front activity is started again, with its fragments, and resumed.</summary>
         public static void ResumeCurrent()
         {
-            if (Current != null) Resume(Current);
+            if (Current == null) return;
+            if (Current.Stopped) Restart(Current);
+            Resume(Current);
+        }
+
+        static void Restart(Activity activity)
+        {
+            activity.Stopped = false;
+            activity.OnStart();
+            activity.FragmentManager.Start();
         }
 
         static void Pause(Activity activity)
@@ -105,7 +119,13 @@ namespace Android.App
             activity.OnResume();
         }
 
-        public static void BackPressed() => Current?.OnBackPressed();
+        /// <summary>Back cancels the alert on top, if one is shown; else the activity handles it.</summary>
+        public static void BackPressed()
+        {
+            if (Current == null) return;
+            if (Current.Dialogs.Count > 0) Current.Dialogs[Current.Dialogs.Count - 1].Cancel();
+            else Current.OnBackPressed();
+        }
 
         /// <summary>The shown (visible) view with that id name in the front activity: dialogs first, then the topmost fragment, then the content view.</summary>
         public static View FindShownView(string idName)

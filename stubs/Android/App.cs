@@ -114,6 +114,7 @@ namespace Android.App
     public class Fragment : Java.Lang.Object
     {
         public Bundle Arguments { get; set; }
+        /// <summary>Null once the fragment has been removed from its activity.</summary>
         public Activity Activity { get; internal set; }
         public Resources Resources => Activity.Resources;
         internal View View { get; set; }
@@ -144,6 +145,7 @@ namespace Android.App
     {
         readonly Activity activity;
         readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
+        readonly List<Fragment> added = new List<Fragment>();
         int nextId;
 
         internal FragmentManager(Activity activity)
@@ -171,6 +173,7 @@ namespace Android.App
                 var container = activity.FindViewById<ViewGroup>(containerId)
                     ?? throw new InvalidOperationException($"No view found for id 0x{containerId:x} for fragment {fragment.GetType().Name}");
                 fragment.Activity = activity;
+                added.Add(fragment);
                 fragment.OnCreate(null);
                 fragment.View = fragment.OnCreateView(activity.LayoutInflater, container, null);
                 if (fragment.View != null) container.AddView(fragment.View);
@@ -189,8 +192,16 @@ namespace Android.App
                 var fragment = transaction.Added[i].Fragment;
                 if (fragment.View?.Parent != null) fragment.View.Parent.RemoveView(fragment.View);
                 fragment.OnDestroy();
+                added.Remove(fragment);
+                fragment.Activity = null;
             }
             return true;
+        }
+
+        /// <summary>The activity is started again: so are the fragments it holds.</summary>
+        internal void Start()
+        {
+            foreach (var fragment in added.ToArray()) fragment.OnStart();
         }
     }
 
@@ -234,10 +245,18 @@ namespace Android.App
         }
     }
 
-    /// <summary>A shown dialog is printed and its view (title, message, buttons button1/2/3) stays findable until a button closes it.</summary>
+    /// <summary>A shown dialog is printed and its view (title, message, buttons button1/2/3) stays findable until a button closes it or back cancels it.</summary>
     public class AlertDialog : Java.Lang.Object
     {
         readonly Activity owner;
+
+        public event EventHandler CancelEvent;
+
+        internal void Cancel()
+        {
+            owner.Dialogs.Remove(this);
+            CancelEvent?.Invoke(this, EventArgs.Empty);
+        }
 
         AlertDialog(Activity owner)
         {

@@ -28,6 +28,7 @@ namespace Android.OS
         public static class VERSION
         {
             public static BuildVersionCodes SdkInt => (BuildVersionCodes)28;
+            public static string Release => Environment.OSVersion.Version.ToString();
         }
     }
 

@@ -29,6 +29,7 @@ namespace FreeTheFruit.Droid
         TextView calloutLabel;
         ImageView calloutImageView, janineImageView;
         ImageButton nextButton;
+        bool isStepping;
 
         public BlenderTutorialViewModel ViewModel { get; private set; }
 
@@ -88,7 +89,14 @@ namespace FreeTheFruit.Droid
 
         async void OnClick(object sender, EventArgs e)
         {
+            // A tap while a step's fades run is ignored, so each step is taken once.
+            if (isStepping)
+            {
+                return;
+            }
+            isStepping = true;
             await NextStep();
+            isStepping = false;
         }
 
         /// <summary>
@@ -121,6 +129,11 @@ namespace FreeTheFruit.Droid
 
         void DismissView()
         {
+            // Back may have closed the overlay, and resumed the app, while the fades ran.
+            if (Activity == null)
+            {
+                return;
+            }
             Activity.FragmentManager.PopBackStack();
             IoC.Resolve<IAppScreenCoordinator>().Resume();
         }

@@ -79,6 +79,8 @@ namespace FreeTheFruit.Droid
             // colour, multiplied over the top image.
             var tintColor = (Status == CouponStatus.Redeemed || Status == CouponStatus.Expired) ?
                 GrayText : prize.TintColour().ToColor();  
+            // A reused holder may hold the redeemed background of the coupon it showed before.
+            TopImage.SetImageResource(Status == CouponStatus.Redeemed ? Resource.Drawable.coupon_bg_redeemed : Resource.Drawable.coupon_top);
             TopImage.SetColorFilter(tintColor, PorterDuff.Mode.Multiply);
             ShineImage.Visibility = prize.ShowShine() ? ViewStates.Visible : ViewStates.Gone;
 
@@ -236,7 +238,13 @@ namespace FreeTheFruit.Droid
 
             await Task.Delay(500);
 
-            CouponView.FocusChange += OnCouponFocus;
+            // Subscribed once, and only while still collapsed: another collapse or an expand may
+            // have come during the delay.
+            CouponView.FocusChange -= OnCouponFocus;
+            if (!Expanded)
+            {
+                CouponView.FocusChange += OnCouponFocus;
+            }
         }
 
         private async void OnDoneButton(object sender, EventArgs e)

@@ -73,8 +73,8 @@ namespace FreeTheFruit.Droid
 				viewHolder.ExpiryLabel = view.FindViewById<TextView>(Resource.Id.expiryLabel);
 				viewHolder.ToggleLabel = view.FindViewById<TextView>(Resource.Id.toggleLabel);
 
-				// The four static coupon images are set once, when the row is created, rather than
-				// on every bind.
+				// The four coupon images are set when the row is created; the holder's Update sets
+				// the top image again for each coupon it binds.
 				viewHolder.TopImage.SetImageResource(Resource.Drawable.coupon_top);
 				viewHolder.ShineImage.SetImageResource(Resource.Drawable.coupon_shine);
 				viewHolder.SeparatorImage.SetImageResource(Resource.Drawable.coupon_separator);

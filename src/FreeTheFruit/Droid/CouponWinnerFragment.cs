@@ -1,7 +1,7 @@
 /*
  * Shows the prize just won as a coupon card, built from the coupon wallet view model resolved from
- * the IoC container. OnCreateView tints the card and picks the icon, shine, title and expiry from
- * the prize. OnStart fades in the done button, wires the dismiss taps and jumps to the blender
+ * the IoC container. OnCreateView tints the card, picks the icon, shine, title and expiry from the
+ * prize and wires the dismiss taps. OnStart fades in the done button and jumps to the blender
  * tutorial if it is unfinished. Dismissing pops the overlay, resumes the game and then opens the
  * coupons screen.
  */
@@ -95,6 +95,11 @@ namespace FreeTheFruit.Droid
             // Hidden until OnStart fades it in over 400 ms.
             doneButton.Alpha = 0;
 
+            // Wired here, once for the views, not in OnStart, which runs again after the app
+            // returns from the background.
+            doneButton.Click += (sender, e) => DismissView();
+            couponView.Click += (sender, e) => DismissView();
+
             return view;
         }
 
@@ -104,9 +109,6 @@ namespace FreeTheFruit.Droid
 
             // Fade in the done button
             doneButton.Animate().Alpha(1.0f).SetDuration(400).Start();
-
-            doneButton.Click += (sender, e) => DismissView();
-            couponView.Click += (sender, e) => DismissView();
 
             // Show the blender tutorial if it hasn't been completed yet
             if (!AppSettings.BlenderTutorialComplete)

@@ -39,7 +39,7 @@ namespace FreeTheFruit.Droid
         /// </summary>
         public string Build => packageInfo.VersionCode.ToString();
 
-        public string OSVersion => Android.OS.Build.Model;
+        public string OSVersion => Android.OS.Build.VERSION.Release;
 
         public string AppVersion => packageInfo.VersionName;
     }

@@ -82,11 +82,19 @@ namespace FreeTheFruit.Droid
             campaignStatus = status;
         }
 
+        /// <summary>
+        /// For the system, which recreates the fragment this way; OnCreate reads the status back
+        /// from Arguments.
+        /// </summary>
+        public LeaderboardFragment() : this(null)
+        {
+        }
+
         public LeaderboardViewModel ViewModel { get; private set; }
 
         /// <summary>
-        /// The status reaches the fragment only through the constructor; the Arguments bundle is
-        /// left empty.
+        /// The status reaches the fragment through the constructor, and whether the campaign is
+        /// closed is kept in Arguments too, so a recreated fragment shows the same callout.
         /// </summary>
         public static LeaderboardFragment Create(CampaignStatus status)
         {
@@ -94,6 +102,10 @@ namespace FreeTheFruit.Droid
             {
                 Arguments = new Bundle()
             };
+            if (status != null)
+            {
+                fragment.Arguments.PutString("campaignClosed", status.CampaignClosed.ToString());
+            }
 
             return fragment;
         }
@@ -101,6 +113,11 @@ namespace FreeTheFruit.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+
+            if (campaignStatus == null && Arguments?.GetString("campaignClosed") != null)
+            {
+                campaignStatus = new CampaignStatus { CampaignClosed = bool.Parse(Arguments.GetString("campaignClosed")) };
+            }
 
             // Login wiring is set up only when no FacebookID is stored; for an existing player
             // none of it is created, and LoadData hides the sign-in panel.
@@ -377,6 +394,12 @@ namespace FreeTheFruit.Droid
         /// </summary>
         public async void OnCompleted(JSONObject json, GraphResponse response)
         {
+            // A failed request (network error or expired token) brings no reply object.
+            if (json == null)
+            {
+                return;
+            }
+
             Logger.Debug("OnGraphCallCompleted", json.ToString());
 
             // now update the player

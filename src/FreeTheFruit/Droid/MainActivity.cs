@@ -508,7 +508,8 @@ namespace FreeTheFruit.Droid
 
         /// <summary>
         /// The returned task completes when a button is tapped: true for accept, false for cancel.
-        /// A cancel button exists only when the cancel text is non-empty.
+        /// A cancel button exists only when the cancel text is non-empty; closing the alert with
+        /// back or a tap outside it also gives false.
         /// </summary>
         public Task<Boolean> ShowAlert(String title, String message, String accept, String cancel)
         {
@@ -541,7 +542,11 @@ namespace FreeTheFruit.Droid
                     });
                 }
 
-                builder.Show();
+                builder.Show().CancelEvent += (sender, e) => {
+                    tcs.TrySetResult(false);
+
+                    this.SetFullScreenImmersive();
+                };
             });
 
             return tcs.Task;
@@ -549,7 +554,8 @@ namespace FreeTheFruit.Droid
 
         /// <summary>
         /// Completes with the label of the tapped button, so callers compare it with the strings
-        /// they passed in; two equal labels cannot be told apart.
+        /// they passed in; two equal labels cannot be told apart. Closing the alert with back or
+        /// a tap outside it gives the cancel label.
         /// </summary>
         public Task<String> ShowAlertYesNoCancel(String title, String message, String yes, String no, String cancel)
         {
@@ -582,7 +588,11 @@ namespace FreeTheFruit.Droid
                     this.SetFullScreenImmersive();
                 });
 
-                builder.Show();
+                builder.Show().CancelEvent += (sender, e) => {
+                    tcs.TrySetResult(cancel);
+
+                    this.SetFullScreenImmersive();
+                };
             });
 
             return tcs.Task;

@@ -28,6 +28,13 @@ namespace FreeTheFruit.Droid
             ViewModel = data ?? new AppScreenData();
         }
 
+        /// <summary>
+        /// For the system, which recreates the fragment this way.
+        /// </summary>
+        public PauseFragment() : this(null)
+        {
+        }
+
         public AppScreenData ViewModel { get; private set; }
 
         public static PauseFragment Create(AppScreenData data)

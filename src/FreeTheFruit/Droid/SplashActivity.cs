@@ -14,6 +14,8 @@ namespace FreeTheFruit.Droid
     [Activity(Label = "FreeTheFruit", MainLauncher = true, Icon = "@mipmap/icon", ConfigurationChanges = Android.Content.PM.ConfigChanges.KeyboardHidden | Android.Content.PM.ConfigChanges.Orientation | Android.Content.PM.ConfigChanges.ScreenSize, ScreenOrientation = Android.Content.PM.ScreenOrientation.Portrait, Theme = "@style/AppTheme", HardwareAccelerated = false)]
     public class SplashActivity : Activity
     {
+        bool mainActivityStarted;
+
         public SplashActivity()
         {
         }
@@ -33,6 +35,14 @@ namespace FreeTheFruit.Droid
         protected async override void OnStart()
         {
             base.OnStart();
+
+            // OnStart runs again each time the splash comes back to the front; the main activity
+            // is opened once.
+            if (mainActivityStarted)
+            {
+                return;
+            }
+            mainActivityStarted = true;
 
             await Task.Delay(3000);
 
