@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace FreeTheFruit.Tests
@@ -9,8 +10,9 @@ namespace FreeTheFruit.Tests
         {
             using (var run = new GameRun())
             {
-                var first = run.Play("wait 6", "scene");
-                Assert.Contains("MainActivity", first);
+                // The app goes to the background and back while the splash shows.
+                var first = run.Play("pause", "resume", "wait 6", "scene");
+                Assert.Single(Regex.Matches(first, "MainActivity: OnCreate"));
                 Assert.Contains("TitleScene", first);
                 Assert.Contains("btn_play", first);
                 Assert.Contains("POST /api/players -> 200", first);
