@@ -53,9 +53,11 @@ namespace FreeTheFruit.Tests
         {
             using (var run = new GameRun(withServer: false))
             {
-                var log = run.Play("wait 5", "scene");
+                // Blend asks for the campaign, and its connection alert is closed with back.
+                var log = run.Play("wait 5", "frames 100", "tap 374 620", "wait 2", "back", "frames 100", "scene");
                 Assert.Contains("Call failed", log);
-                Assert.Contains("btn_play", log);
+                Assert.Contains("Alert: Connection error", log);
+                Assert.Contains("\"btn_play\" pos=(0,0) size=(64x64) visible=True", log);
                 Assert.DoesNotContain("Unhandled exception", log);
             }
         }
