@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Box2D;
 using Box2D.Collision.Shapes;
@@ -31,20 +32,24 @@ namespace FreeTheFruit.Tests
             {
                 run.Play("wait 5");
                 run.SaveRescuedFruit(500);
+                // A double tap takes one tutorial step, back closes it while its last step fades,
+                // and the app goes to the background and back while the coupon won shows.
                 var log = run.Play("wait 5", "frames 100", "tap 374 620", "wait 3", "frames 100",
-                    "click blender_next_button", "wait 1", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
+                    "click blender_next_button", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
+                    "click blender_next_button", "back", "wait 1",
                     "hold 275 5 200", "wait 5", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
-                    "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views");
+                    "pause", "resume", "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views");
                 Assert.Contains("BlenderTutorial: DismissBlend", log);
                 Assert.Contains("POST /api/players/blend?score=500 -> 200", log);
                 Assert.Contains("JumpToScreen: CouponWinner", log);
                 Assert.Contains("BlenderTutorial: Complete", log);
-                Assert.Contains("GET /api/players/1/coupons -> 200", log);
+                Assert.Single(Regex.Matches(log, "GET /api/players/1/coupons -> 200"));
                 Assert.Contains("LinearLayout #barcodeLayout visible", log);
                 Assert.Contains("TextView #expiryLabel visible \"Expires in 6 days\"", log);
                 Assert.Contains("POST /api/players/redeem?prize=1 -> 200", log);
                 Assert.Contains("TextView #expiryLabel visible \"Redeemed on", log);
                 Assert.DoesNotContain("Unhandled exception", log);
+                Assert.DoesNotContain("Exception:", log);
             }
         }
 
