@@ -184,6 +184,7 @@ namespace Android.App
             text.Append(' ').Append(view.Visibility.ToString().ToLowerInvariant());
             if (!view.Enabled) text.Append(" disabled");
             if (view is TextView textView && textView.Text.Length > 0) text.Append(" \"").Append(textView.Text.Replace("\n", "\\n")).Append('"');
+            if (view is ImageView image && image.imageResource != 0) text.Append(" @").Append(ResourceTable.NameOf("Drawable", image.imageResource));
             text.Append('\n');
             if (view.Visibility != ViewStates.Visible || !(view is ViewGroup group)) return;
             for (var i = 0; i < group.ChildCount; i++) Describe(text, group.GetChildAt(i), depth + 1);

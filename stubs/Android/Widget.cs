@@ -96,7 +96,7 @@ namespace Android.Widget
 
     public class ImageView : View
     {
-        int imageResource;
+        internal int imageResource;
         Bitmap bitmap;
         Color? tint;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Box2D;
@@ -32,22 +33,35 @@ namespace FreeTheFruit.Tests
             {
                 run.Play("wait 5");
                 run.SaveRescuedFruit(500);
+                // The wallet already holds a coupon, which expires before the one won.
+                var file = Path.Combine(run.DataFolder, "server.json");
+                var state = JsonNode.Parse(File.ReadAllText(file));
+                state["coupons"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = new JsonObject { ["id"] = 1, ["name"] = "$1 Off Any Zesty",
+                    ["programid"] = "990073", ["type"] = "discount", ["barcode"] = "FTF990073000001", ["status"] = "claimed", ["expires"] = DateTime.UtcNow.AddDays(3).ToString("o") } });
+                File.WriteAllText(file, state.ToJsonString());
+                run.StartServer();
                 // A double tap takes one tutorial step, back closes it while its last step fades,
-                // and the app goes to the background and back while the coupon won shows.
+                // and the app goes to the background and back while the coupon won shows, and
+                // again once it is redeemed, when the wallet lists it below the other.
                 var log = run.Play("wait 5", "frames 100", "tap 374 620", "wait 3", "frames 100",
                     "click blender_next_button", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
                     "click blender_next_button", "back", "wait 1",
                     "hold 275 5 200", "wait 5", "click blender_next_button", "wait 1", "click blender_next_button", "wait 1",
-                    "pause", "resume", "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views");
+                    "pause", "resume", "click doneButton", "wait 3", "click couponLayout", "frames 5", "views", "click doneButton", "wait 1", "views",
+                    "pause", "resume", "wait 2", "views");
                 Assert.Contains("BlenderTutorial: DismissBlend", log);
                 Assert.Contains("POST /api/players/blend?score=500 -> 200", log);
                 Assert.Contains("JumpToScreen: CouponWinner", log);
                 Assert.Contains("BlenderTutorial: Complete", log);
-                Assert.Single(Regex.Matches(log, "GET /api/players/1/coupons -> 200"));
+                // Once as the coupons screen opens, and once as it comes back from the background.
+                Assert.Equal(2, Regex.Matches(log, "GET /api/players/1/coupons -> 200").Count);
                 Assert.Contains("LinearLayout #barcodeLayout visible", log);
                 Assert.Contains("TextView #expiryLabel visible \"Expires in 6 days\"", log);
-                Assert.Contains("POST /api/players/redeem?prize=1 -> 200", log);
+                Assert.Contains("POST /api/players/redeem?prize=2 -> 200", log);
                 Assert.Contains("TextView #expiryLabel visible \"Redeemed on", log);
+                var wallet = log.Substring(log.LastIndexOf("> views")).Replace("\r", "");
+                Assert.Matches("@coupon_top\n(.*\n){2}.*\"\\$1 Off Any Zesty\"", wallet);
+                Assert.Matches("@coupon_bg_redeemed\n(.*\n){2}.*\"Free Zesty\"", wallet);
                 Assert.DoesNotContain("Unhandled exception", log);
                 Assert.DoesNotContain("Exception:", log);
             }
