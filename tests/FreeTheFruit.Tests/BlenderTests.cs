@@ -34,12 +34,9 @@ namespace FreeTheFruit.Tests
                 run.Play("wait 5");
                 run.SaveRescuedFruit(500);
                 // The wallet already holds a coupon, which expires before the one won.
-                var file = Path.Combine(run.DataFolder, "server.json");
-                var state = JsonNode.Parse(File.ReadAllText(file));
-                state["coupons"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = new JsonObject { ["id"] = 1, ["name"] = "$1 Off Any Zesty",
-                    ["programid"] = "990073", ["type"] = "discount", ["barcode"] = "FTF990073000001", ["status"] = "claimed", ["expires"] = DateTime.UtcNow.AddDays(3).ToString("o") } });
-                File.WriteAllText(file, state.ToJsonString());
-                run.StartServer();
+                run.EditServerState(state => state["coupons"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = new JsonObject { ["id"] = 1,
+                    ["name"] = "$1 Off Any Zesty", ["programid"] = "990073", ["type"] = "discount", ["barcode"] = "FTF990073000001", ["status"] = "claimed",
+                    ["expires"] = DateTime.UtcNow.AddDays(3).ToString("o") } }));
                 // A double tap takes one tutorial step, back closes it while its last step fades,
                 // and the app goes to the background and back while the coupon won shows, and
                 // again once it is redeemed, when the wallet lists it below the other.

@@ -50,6 +50,16 @@ namespace FreeTheFruit.Tests
             }
         }
 
+        /// <summary>Changes the server stand-in's saved state, then starts it again on it.</summary>
+        public void EditServerState(Action<System.Text.Json.Nodes.JsonNode> edit)
+        {
+            var file = Path.Combine(DataFolder, "server.json");
+            var state = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file));
+            edit(state);
+            File.WriteAllText(file, state.ToJsonString());
+            StartServer();
+        }
+
         ProcessStartInfo Start(string dll)
         {
             var info = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, dll))

@@ -25,16 +25,15 @@ namespace FreeTheFruit.Tests
             using (var run = new GameRun())
             {
                 run.Play("wait 4");
-                var file = Path.Combine(run.DataFolder, "server.json");
-                var state = JsonNode.Parse(File.ReadAllText(file));
-                for (int id = 2; id <= 13; id++)
+                run.EditServerState(state =>
                 {
-                    state["players"].AsArray().Add(new JsonObject { ["id"] = id, ["username"] = "u" + id, ["firstName"] = "Friend" + id });
-                    state["entries"].AsArray().Add(new JsonObject { ["Item1"] = id, ["Item2"] = 1000 - id * 10, ["Item3"] = "2026-01-01T00:00:00Z" });
-                }
-                state["entries"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = 5, ["Item3"] = "2026-01-01T00:00:00Z" });
-                File.WriteAllText(file, state.ToJsonString());
-                run.StartServer();
+                    for (int id = 2; id <= 13; id++)
+                    {
+                        state["players"].AsArray().Add(new JsonObject { ["id"] = id, ["username"] = "u" + id, ["firstName"] = "Friend" + id });
+                        state["entries"].AsArray().Add(new JsonObject { ["Item1"] = id, ["Item2"] = 1000 - id * 10, ["Item3"] = "2026-01-01T00:00:00Z" });
+                    }
+                    state["entries"].AsArray().Add(new JsonObject { ["Item1"] = 1, ["Item2"] = 5, ["Item3"] = "2026-01-01T00:00:00Z" });
+                });
 
                 var log = run.Play("wait 5", "frames 100", "facebook Ann Smith", "tap 251 620", "wait 3", "click customFacebookButton", "wait 3", "views");
                 Assert.Contains("POST /api/players/facebook -> 200", log);

@@ -18,11 +18,7 @@ namespace FreeTheFruit.Tests
                 var first = run.Play("wait 5", "click button1");
                 Assert.Contains("[Android] Alert: Fresh is best!", first);
                 Assert.Contains("StartActivity: android.intent.action.VIEW market://", first);
-                var state = Path.Combine(run.DataFolder, "server.json");
-                var saved = JsonNode.Parse(File.ReadAllText(state));
-                saved["tokens"] = new JsonObject();
-                File.WriteAllText(state, saved.ToJsonString());
-                run.StartServer();
+                run.EditServerState(state => state["tokens"] = new JsonObject());
                 var second = run.Play("wait 5");
                 Assert.Contains("/api/players/status -> 401", second);
                 Assert.Contains("POST /api/players/login -> 200", second);

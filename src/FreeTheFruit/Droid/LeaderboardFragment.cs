@@ -114,9 +114,10 @@ namespace FreeTheFruit.Droid
         {
             base.OnCreate(savedInstanceState);
 
-            if (campaignStatus == null && Arguments?.GetString("campaignClosed") != null)
+            var campaignClosed = Arguments?.GetString("campaignClosed");
+            if (campaignStatus == null && campaignClosed != null)
             {
-                campaignStatus = new CampaignStatus { CampaignClosed = bool.Parse(Arguments.GetString("campaignClosed")) };
+                campaignStatus = new CampaignStatus { CampaignClosed = bool.Parse(campaignClosed) };
             }
 
             // Login wiring is set up only when no FacebookID is stored; for an existing player
