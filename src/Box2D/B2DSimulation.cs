@@ -155,7 +155,7 @@ namespace Box2D
             b2PolygonShape shape = new b2PolygonShape();
             // SetAsBox takes half-extents, so each side is halved and divided by 64: a 128 x 64
             // size gives half-extents of 1.0 x 0.5.
-            shape.SetAsBox(size.Width * 0.5f / 64f, size.Height * 0.5f / 64f);
+            shape.SetAsBox(size.Width * 0.5f / B2DUtils.B2D_PTM_RATIO, size.Height * 0.5f / B2DUtils.B2D_PTM_RATIO);
             fixtureDef.shape = shape;
 
             return this.CreateObject(bodyDef, fixtureDef, contactGroup, userData);
@@ -179,7 +179,7 @@ namespace Box2D
 
             b2CircleShape shape = new b2CircleShape();
             // The radius is divided by 64 like the box sizes: a radius of 32 becomes 0.5.
-            shape.Radius = radius / 64f;
+            shape.Radius = radius / B2DUtils.B2D_PTM_RATIO;
             fixtureDef.shape = shape;
 
             return this.CreateObject(bodyDef, fixtureDef, contactGroup, userData);
