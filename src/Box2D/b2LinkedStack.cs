@@ -30,9 +30,9 @@ namespace Box2D
             instance.index = _count;
             if(_count == _created.Length)
             {
-                var newCreated = _created;
+                var oldCreated = _created;
                 _created = new T[_created.Length*2];
-                Array.Copy(newCreated, _created, _count);
+                Array.Copy(oldCreated, _created, _count);
             }
             
             _unuseIndex++;
