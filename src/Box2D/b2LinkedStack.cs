@@ -52,9 +52,9 @@ namespace Box2D
 	        // A.
 	        if (index < _unuseIndex - 1)
 	        {
-		         var changedIndex = _created[--_unuseIndex];
-		         changedIndex.index = index;
-		         _created[index] = changedIndex;
+		         var lastInUse = _created[--_unuseIndex];
+		         lastInUse.index = index;
+		         _created[index] = lastInUse;
 
 		        index = _unuseIndex;
 				_created[_unuseIndex] = (T)this;
