@@ -405,15 +405,15 @@ namespace FreeTheFruit.Droid
 
             // now update the player
             var firstName = json.GetString("first_name");
-            var localID = json.GetString("id");
+            var facebookId = json.GetString("id");
             var lastName = json.GetString("last_name");
             var email = json.IsNull("email") ? string.Empty : json.GetString("email");
 
-            Logger.Debug("OnGraphCallCompleted", "GraphRequest {0} {1}", localID, email);
+            Logger.Debug("OnGraphCallCompleted", "GraphRequest {0} {1}", facebookId, email);
             Analytics.Instance.TrackEvent("facebook", "profile_success");
 
             var playerViewModel = IoC.Resolve<PlayerViewModel>();
-            await playerViewModel.UpdateFacebookDetails(localID, firstName, lastName, email);
+            await playerViewModel.UpdateFacebookDetails(facebookId, firstName, lastName, email);
 
             // refresh the data - will remove the login/create profile fields
             await LoadData(LeaderboardType.AllTime, clearCache: true);
