@@ -18,7 +18,7 @@ namespace FreeTheFruit.Droid
 		private Activity context;
 		private readonly LeaderboardViewModel model;
 
-		private readonly Color GrayText = Color.White;
+		private readonly Color WhiteText = Color.White;
 
 		public LeaderboardAdapter(Activity context, LeaderboardViewModel model)
 		{
