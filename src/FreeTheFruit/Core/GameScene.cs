@@ -886,12 +886,12 @@ namespace FreeTheFruit.Core
 			}
 
 			// info / settings button
-			DisplayObject pauseButtonTattoo = graphicsEngine.LoadFromTemplate("ButtonPause");
-			View.AddChild(pauseButtonTattoo);
-			AlignToScreen(pauseButtonTattoo, Alignment.Right, Alignment.Top, 14f);
+			DisplayObject pauseButtonView = graphicsEngine.LoadFromTemplate("ButtonPause");
+			View.AddChild(pauseButtonView);
+			AlignToScreen(pauseButtonView, Alignment.Right, Alignment.Top, 14f);
 
 			// The pause button opens the how-to-play pause screen matching the round type.
-			pauseButton = AddButton(pauseButtonTattoo, 25f, delegate ()
+			pauseButton = AddButton(pauseButtonView, 25f, delegate ()
 			{
 				OnPauseButton();
 			});
