@@ -26,18 +26,18 @@ namespace FreeTheFruit
 
 			Analytics.Instance.TrackPage ("game_map");
 
-			DisplayObject DisplayObject = new DisplayObject ();
-			View.AddChild (DisplayObject);
+			DisplayObject skyContainer = new DisplayObject ();
+			View.AddChild (skyContainer);
 			float width = graphicsEngine.Screen.Width;
 			// Top 263 pixels of sky; this block is also the mask for the container, so the
 			// character and rain placed there are clipped to it.
 			var topBlock = new Block1138DisplayObject(new RectangleF(0, 0, width, 263), Color.FromArgb(255, 186, 236, 254));
-			DisplayObject.AddChild(topBlock);
-			DisplayObject.AddChild(new Block1138DisplayObject(new RectangleF(0, 20, width, 20), Color.FromArgb(255,151, 214, 253)));
-			DisplayObject.AddChild(new Block1138DisplayObject(new RectangleF(0, 50, width, 10), Color.FromArgb(255,177, 227, 245)));
-			DisplayObject.AddChild(new Block1138DisplayObject(new RectangleF(0, 144, width, 10), Color.FromArgb(255,177, 227, 245)));
-			DisplayObject.AddChild(new Block1138DisplayObject(new RectangleF(0, 98, width, 30), Color.FromArgb(255,207, 242, 255)));
-			DisplayObject.AddChild(new Block1138DisplayObject(new RectangleF(0, 192, width, 30), Color.FromArgb(255,207, 242, 255)));
+			skyContainer.AddChild(topBlock);
+			skyContainer.AddChild(new Block1138DisplayObject(new RectangleF(0, 20, width, 20), Color.FromArgb(255,151, 214, 253)));
+			skyContainer.AddChild(new Block1138DisplayObject(new RectangleF(0, 50, width, 10), Color.FromArgb(255,177, 227, 245)));
+			skyContainer.AddChild(new Block1138DisplayObject(new RectangleF(0, 144, width, 10), Color.FromArgb(255,177, 227, 245)));
+			skyContainer.AddChild(new Block1138DisplayObject(new RectangleF(0, 98, width, 30), Color.FromArgb(255,207, 242, 255)));
+			skyContainer.AddChild(new Block1138DisplayObject(new RectangleF(0, 192, width, 30), Color.FromArgb(255,207, 242, 255)));
 
 			//Map
 			AnimatedDisplayObject background = graphicsEngine.LibraryManager.LoadFromTemplate ("MapScreen") as AnimatedDisplayObject;
@@ -47,11 +47,11 @@ namespace FreeTheFruit
 			mango.X = -60;
 			mango.Y = 190;
 			mango.Scale = 1.5f;
-			DisplayObject.AddChild(mango);
+			skyContainer.AddChild(mango);
 			mango.GotoAndPlay ("mangoMapScreenLoop");
 
-			DisplayObject.AddChild(background["rain"]);
-			DisplayObject.MaskObject = topBlock;
+			skyContainer.AddChild(background["rain"]);
+			skyContainer.MaskObject = topBlock;
 
 			DisplayObject map = background ["map"];
 			AnimatedDisplayObject clouds = (AnimatedDisplayObject)map ["clouds"];
