@@ -98,8 +98,8 @@ namespace FreeTheFruit
 			// Re-adding the current marker makes it the map's last child.
 			map.AddChild (currentLocation);
 
-			AnimatedDisplayObject location2 = map ["location"] as AnimatedDisplayObject;
-			location2.GotoAndStop (actualLocation);
+			AnimatedDisplayObject locationLabel = map ["location"] as AnimatedDisplayObject;
+			locationLabel.GotoAndStop (actualLocation);
 
 			AnimatedDisplayObject enemyText = map ["enemyLabel"] as AnimatedDisplayObject;
 			enemyText.GotoAndStop (App.StagesData.CurrentStage.BossID.ToString ());
