@@ -52,10 +52,10 @@ namespace FreeTheFruit.Core
 
 			foreach(var key in values)
 			{
-				var key2 = key.ToString().ToLower();
+				var cacheKey = key.ToString().ToLower();
 				// These lowercase names match the keys LoadData writes under, and a cache miss
 				// gives an empty board.
-				ScoresData[key] = cache.Get<Score[]>(key2) ?? new Score[0];
+				ScoresData[key] = cache.Get<Score[]>(cacheKey) ?? new Score[0];
 			}
 		}
 		
