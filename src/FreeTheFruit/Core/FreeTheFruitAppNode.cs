@@ -160,18 +160,18 @@ namespace FreeTheFruit.Core {
 
 			while(children.Count > 0) {
 
-				DisplayObject oldestChild = null;
+				DisplayObject lowestChild = null;
 				Single lowestY = float.PositiveInfinity;
 
 				foreach(var child in children) {
 					if(child.Position.Y < lowestY) {
 						lowestY = child.Position.Y;
-						oldestChild = child;
+						lowestChild = child;
 					}
 				}
 
-				children.Remove(oldestChild);
-				sorted.Add(oldestChild);
+				children.Remove(lowestChild);
+				sorted.Add(lowestChild);
 			}
 
 			return sorted;
