@@ -69,11 +69,11 @@ namespace FreeTheFruit.Core {
 			}
 
 			float normalCodes = UnlockedCodes.Count (x => x.CodeType == UnlockCodeTypes.Normal);
-			var normalCodesTotal = UnlockedCodes.Count (x => x.Code == UnlockCodes.Supernovas) / normalCodes;
+			var supernovasRatio = UnlockedCodes.Count (x => x.Code == UnlockCodes.Supernovas) / normalCodes;
 			// For example, with 3 normal entries and 2 gold ones, the gold ratio is 0.4, so the
 			// branch above is skipped. If 1 of the 3 normals is Supernovas, the share is 0.333…
 			// and Supernovas is chosen.
-			if (normalCodesTotal <= 0.33333334f)
+			if (supernovasRatio <= 0.33333334f)
 				return Create (UnlockCodes.Supernovas, code);
 
 			var normalCodesApart = UnlockedCodes.Count (x => x.Code == UnlockCodes.DoubleFruit) / normalCodes;
