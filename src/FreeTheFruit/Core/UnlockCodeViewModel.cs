@@ -76,9 +76,9 @@ namespace FreeTheFruit.Core {
 			if (supernovasRatio <= 0.33333334f)
 				return Create (UnlockCodes.Supernovas, code);
 
-			var normalCodesApart = UnlockedCodes.Count (x => x.Code == UnlockCodes.DoubleFruit) / normalCodes;
+			var doubleFruitRatio = UnlockedCodes.Count (x => x.Code == UnlockCodes.DoubleFruit) / normalCodes;
 
-			return Create (normalCodesApart <= 0.33333334f ? UnlockCodes.DoubleFruit : UnlockCodes.ExtraMoves, code);
+			return Create (doubleFruitRatio <= 0.33333334f ? UnlockCodes.DoubleFruit : UnlockCodes.ExtraMoves, code);
 		}
 
 		public bool CanUnlockAnotherCode (out string result)
