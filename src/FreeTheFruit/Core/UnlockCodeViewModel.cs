@@ -57,14 +57,14 @@ namespace FreeTheFruit.Core {
 			if (UnlockedCodes.None (x => x.CodeType == UnlockCodeTypes.Gold))
 				return Create (MilliMath.RandomInt (0, 100) > 50 ? UnlockCodes.FruitShower : UnlockCodes.ExtraLife, code);
 
-			float codes = UnlockedCodes.Count (x => x.CodeType == UnlockCodeTypes.Gold);
-			var ratio = codes / UnlockedCodes.Count;
+			float goldCodes = UnlockedCodes.Count (x => x.CodeType == UnlockCodeTypes.Gold);
+			var ratio = goldCodes / UnlockedCodes.Count;
 
 			// Since 0.33333334f is 1f/3f, exactly one gold in three counts as low. With 2 normal
 			// and 1 gold, the ratio is 0.333…, so another gold is chosen: FruitShower if at most
 			// half of the golds are FruitShower.
 			if (ratio <= 0.33333334f) {
-				var fruitShowerRatio = UnlockedCodes.Count (x => x.Code == UnlockCodes.FruitShower) / codes;
+				var fruitShowerRatio = UnlockedCodes.Count (x => x.Code == UnlockCodes.FruitShower) / goldCodes;
 				return Create (fruitShowerRatio <= 0.5f ? UnlockCodes.FruitShower : UnlockCodes.ExtraLife, code);
 			}
 
