@@ -356,7 +356,7 @@ namespace FreeTheFruit.Core
 					// ExtraMoves replaces the starting limit with LimitValue + 5, e.g. 20 moves
 					// becomes 25 (a time limit gets 5 more seconds, in frames), and resets
 					// healthMax too so bar and tracking percentages stay relative to the new value.
-					health = healthMax = levelRules.LimitType == LimitType.Time ? SecondsToFrames(levelRules.LimitValue + 5) : levelRules.LimitValue + 5;
+					health = healthMax = levelRules.LimitType == LimitType.Time ? SecondsToFrames(levelRules.LimitValue + UnlockCodeViewModel.ExtraMoves) : levelRules.LimitValue + UnlockCodeViewModel.ExtraMoves;
 					unlockCode.Activated();
 
 					break;
