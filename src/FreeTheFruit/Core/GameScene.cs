@@ -474,7 +474,7 @@ namespace FreeTheFruit.Core
 				// scale draws them leftwards from their right edge; e.g. health 30 of 40 gives
 				// ScaleX -0.75.
 				float playerHealthPercent = -Math.Max(0, Math.Min(1, (float)health / (float)healthMax));
-				float shieldPercent = -Math.Max(0, Math.Min(1, (float)shieldHealth / shieldHealthMax));
+				float shieldPercent = -Math.Max(0, Math.Min(1, shieldHealth / shieldHealthMax));
 
 				// Each bar's scale is written only on change, and only then is its mask texture
 				// marked for redraw below.

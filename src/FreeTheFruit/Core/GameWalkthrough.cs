@@ -397,7 +397,7 @@ namespace FreeTheFruit.Core
 			RectangleF bgLocalBounds = bg.GetBounds(null);
 			// The background is stretched horizontally only, with a small 0.05 overshoot. Its top
 			// sits 4 units above the divider's bottom, so the two overlap.
-			bg.ScaleX = (float)graphicsEngine.Screen.Width / bgLocalBounds.Width + 0.05f;
+			bg.ScaleX = graphicsEngine.Screen.Width / bgLocalBounds.Width + 0.05f;
 			bg.Y = bgDivider.GetBounds(View).Bottom - 4;
 			View.InsertBelow(bg, bgDivider);
 
@@ -471,7 +471,7 @@ namespace FreeTheFruit.Core
 			{
 				foreach (DisplayObject scalingObject in sceneLayer.Children)
 				{
-					scalingObject.ScaleX = (float)Screen.Width / sceneLayerBounds.Width + 0.04f;
+					scalingObject.ScaleX = Screen.Width / sceneLayerBounds.Width + 0.04f;
 				}
 			}
 
@@ -847,7 +847,7 @@ namespace FreeTheFruit.Core
 				// Player and shield bars use a negative scale, because their blocks sit at X = bar
 				// width and so grow to the left. Health 8 of 10 gives -0.8.
 				float healthPercent = -Math.Max(0, Math.Min(1, ((float)health / healthMax)));
-				float shieldPercent = -Math.Max(0, Math.Min(1, ((float)shieldHealth / shieldHealthMax)));
+				float shieldPercent = -Math.Max(0, Math.Min(1, (shieldHealth / shieldHealthMax)));
 
 				// A bar is marked for redraw only when its scale really changes. Because the enemy
 				// bar starts at 1.05, the first call with a full bar still sets the flag.

@@ -143,7 +143,7 @@ namespace FreeTheFruit.Core
 				// The display shrinks linearly with progress: 200 rescued at Progress 0.25 gives
 				// 200 - (int)50.0 = 150, and Progress 1.0 gives 0. Recentring follows because the
 				// width changes with the digit count.
-				totalField.SetValue(AppSettings.RescuedFruit - (int)((float)AppSettings.RescuedFruit * blenderNode.Progress));
+				totalField.SetValue(AppSettings.RescuedFruit - (int)(AppSettings.RescuedFruit * blenderNode.Progress));
 				AlignFruitCounter(Alignment.Centre);
 			}
 
