@@ -180,7 +180,7 @@ namespace FreeTheFruit
 
 			// A failed round with extra life replays the current stage and any other failed round
 			// goes home; a passed boss level goes to the victory scene or the next level intro.
-			AddButton(nextButton, (Action)(() => {
+			AddButton(nextButton, () => {
 				if (didPassLevel) {
 					if (isBossLevel) {
 						if(App.StagesData.IsGameComplete)
@@ -197,7 +197,7 @@ namespace FreeTheFruit
 				} else {
 					App.JumpToScreen (AppScreens.Home, null);
 				}
-			}));
+			});
 
 			AlignToScreen(background, Alignment.Centre, Alignment.Top, 65);
 			AlignToScreen(nextButton, Alignment.Centre, Alignment.Bottom, 20);
