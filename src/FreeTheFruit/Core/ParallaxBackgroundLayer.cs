@@ -138,8 +138,7 @@ namespace FreeTheFruit.Core
 			bgMidground.Position = MilliMath.Add(positionMidground, offsetX * 0.6f, offsetY * 0.6f);
 
 			//Sets the position of the foreground.
-			PointF foreposition = MilliMath.Add(positionForeground, offsetX, offsetY);
-			bgForeground.Position = foreposition;
+			bgForeground.Position = MilliMath.Add(positionForeground, offsetX, offsetY);
 		}
 
 	}
