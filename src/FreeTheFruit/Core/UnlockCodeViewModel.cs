@@ -245,16 +245,15 @@ namespace FreeTheFruit.Core {
 		string GetPathForUserId ()
 		{
 			var userId = AppSettings.UserID.ToString ();
-			var values = CacheKeyHashedBase64Values;
-			if (values.ContainsKey (userId)) {
-				return values [userId];
+			if (CacheKeyHashedBase64Values.ContainsKey (userId)) {
+				return CacheKeyHashedBase64Values [userId];
 			}
 			// The user ID is SHA-1 hashed and Base64-encoded into a safe folder name. The folder
 			// is created the first time the ID is looked up.
 			var name = ComputeHash (userId).ToBase64StringSafeFilename ();
 			var path = Path.Combine (CacheFolderPath, name);
 			Logger.Debug ("GetPathForUserId", "{0} {1}", userId, path);
-			values.Add (userId, path);
+			CacheKeyHashedBase64Values.Add (userId, path);
 			{ // Ensure path was created
 				if (!Directory.Exists (path)) {
 					Directory.CreateDirectory (path);
