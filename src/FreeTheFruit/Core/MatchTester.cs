@@ -43,7 +43,6 @@ namespace FreeTheFruit.Core
 				// Runs longer than three earn a line power-up: a vertical run gets a column
 				// power-up and a horizontal run gets a row power-up.
 				if (powerUpsEnabled && matchedSet.Tiles.Count > 3) {
-					var matched = TileState.Matched;
 					var powerUpState = matchedSet.Direction == Direction.Vertical
 						? TileState.NewColumnPowerUp : TileState.NewRowPowerUp;
 
@@ -58,7 +57,7 @@ namespace FreeTheFruit.Core
 							randomise = false;
 						}
 
-						if (tile.State != matched) {
+						if (tile.State != TileState.Matched) {
 							allMatched = false;
 							break;
 						}
