@@ -3177,9 +3177,7 @@ namespace FreeTheFruit.Core
 		private int GetTotalRescued()
 		{
 			// Counts every saved fruit, base and targets, regardless of scoring mode.
-			int rescued = savedBaseType + savedTargetType1 + savedTargetType2;
-
-			return rescued;
+			return savedBaseType + savedTargetType1 + savedTargetType2;
 		}
 
 		private int GetBonusValue()
